@@ -1,0 +1,48 @@
+using NorvaTec.Classes.Common;
+using System;
+using Microsoft.Maui.Controls;
+
+namespace NorvaTec.Classes.UI
+{
+    public class CheckboxImageButtonLargeComponent : ImageButtonLargeComponent
+    {
+        bool IsChecked;
+        ImageButton SubscriptionButton;
+
+        private event EventHandler onCheckboxChanged;
+
+        private void ReloadSubscriptionButtonImage()
+        {
+            // The image always mirrors IsChecked, so call this after every change to it.
+            SubscriptionButton.Source = IsChecked ? "icona_notificacio_activa_positiu" : "icona_notificacio_positiu";
+        }
+
+        private void Button_Clicked(object sender, EventArgs e)
+        {
+            // Subscribe holds the requested target state, the inverse of the current one; nothing
+            // changes until the callback confirms.
+            ChangeGroupSubscriptionEventArgs eventArgs = new ChangeGroupSubscriptionEventArgs
+            {
+                GroupId = buttonIndex,
+                Subscribe = !IsChecked,
+                ConfirmationCallback = new EventHandler(
+                    delegate (object s, EventArgs userResponse) {
+                        ChangeGroupSubscriptionConfirmationEventArgs confirmEventArgs = (ChangeGroupSubscriptionConfirmationEventArgs)userResponse;
+                        // A refusal leaves both the state and the icon untouched.
+                        if (confirmEventArgs.Confirm)
+                        {
+                            IsChecked = !IsChecked;
+                            ReloadSubscriptionButtonImage();
+                        }
+                    }
+                )
+            };
+            onCheckboxChanged?.Invoke(this, eventArgs);
+        }
+
+        private void OnButtonPressed(object sender, EventArgs e)
+        {
+            OnClicked();
+        }
+    }
+}

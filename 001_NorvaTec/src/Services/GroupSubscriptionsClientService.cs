@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+
+namespace NorvaTec.Services;
+
+/// <summary>
+/// Mirrors the notification topics this device is subscribed to.
+/// </summary>
+public class GroupSubscriptionsClientService 
+{
+    public List<string> SubscribedGroupTags;
+    private readonly NotificationsClientService notificationsService;
+    
+    public GroupSubscriptionsClientService(NotificationsClientService _notificationsClientService) 
+    {
+        this.SubscribedGroupTags = new List<string>();
+        this.notificationsService = _notificationsClientService;
+    }
+
+    /// <summary>
+    /// async void: callers cannot await it, and the list is cleared before the fetch, so it stays
+    /// empty until the await completes.
+    /// </summary>
+    public async void Reload()
+    {
+        this.SubscribedGroupTags.Clear();
+
+        List<string>? subscribedTopics = await this.notificationsService.GetSubscribedTopics();
+
+        if (subscribedTopics != null) 
+        {
+            foreach (string tag in subscribedTopics) 
+            {
+                 this.SubscribedGroupTags.Add(tag);
+            }
+        }
+    }
+
+    public bool IsSubscribed(string tag) 
+    {
+        return this.SubscribedGroupTags.Contains(tag);
+    }
+
+
+    /// <summary>
+    /// The local list changes only after a non-null result; repeated calls can add duplicates.
+    /// </summary>
+    public async void SubscribeTo(string tag)
+    {
+        var result = await this.notificationsService.SubscribeToTopic(tag);
+
+        if (result != null) 
+        {
+            this.SubscribedGroupTags.Add(tag);
+        }
+    }
+
+    /// <summary>
+    /// Remove drops only the first occurrence of the tag.
+    /// </summary>
+    public async void UnsubscribeFrom(string tag)
+    {
+        var result = await this.notificationsService.UnsubscribeFromTopic(tag);
+
+        if (result != null) 
+        {
+            this.SubscribedGroupTags.Remove(tag);
+        }
+    }
+}

@@ -1,0 +1,258 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using NorvaTec.Models;
+using Microsoft.Maui.Controls;
+using NorvaTec.Views.MySpace;
+using System.Text.Json;
+using NorvaTec.Classes.Utils;
+using NorvaTec.Views.Utils;
+using NorvaTec.Services;
+using Microsoft.Maui.ApplicationModel;
+
+
+namespace NorvaTec.ViewModels
+{
+    public class AppointmentInfoLink
+    {
+        public string Name { get; set; }
+        public string Link { get; set; }  
+        public string ImageName { get; set; }
+    }
+
+
+    /// <summary>
+    /// Orders attached documents by their own CompareTo; used to sort the appointment's document
+    /// list before it is shown.
+    /// </summary>
+    public class AppointmentAttachedDocumentComparer: IComparer<AppointmentAttachedDocument>
+    {
+        public int Compare(AppointmentAttachedDocument x, AppointmentAttachedDocument y)
+        {
+            return x.CompareTo(y);
+        }
+    }
+
+
+    /// <summary>
+    /// Loads one appointment for the details page, exposes flags the page binds to, and lets the
+    /// patient confirm it. Making the appointment's patient the active one is a side effect of
+    /// loading.
+    /// </summary>
+    public class AppointmentDetailsViewModel: BaseViewModel
+    {
+        readonly SecureStorageService secureStorageService;
+        readonly AppointmentsRestAPIClientService appointmentsRestAPIClientService;
+        readonly PatientsRestAPIClientService patientsRestAPIClientService;
+        private readonly string AppointmentId;
+        private readonly AppointmentDetailsPage PageDelegate;
+
+
+        public AppointmentDetailsViewModel(
+            SecureStorageService _secureStorageService,
+            AppointmentsRestAPIClientService _appointmentsRestAPIClientService,
+            PatientsRestAPIClientService _patientsRestAPIClientService,
+            AppointmentDetailsPage _pageDelegate,
+            string _appointmentId,
+            bool _showAppointmentStatus = true)
+        {
+            this.secureStorageService = _secureStorageService;
+            this.appointmentsRestAPIClientService = _appointmentsRestAPIClientService;
+            this.patientsRestAPIClientService = _patientsRestAPIClientService;
+            this.PageDelegate = _pageDelegate;
+            this.AppointmentId = _appointmentId;
+            this.IsUpcomingAppointment = _showAppointmentStatus;
+            this.HasJustificationDocument = false;
+            this.HasAttachedContent = false;
+            this.AppointmentLoaded = false;
+
+            // The load is started without awaiting, so the constructor returns before data
+            // arrives; AppointmentLoaded stays false until the request succeeds.
+            LoadData().GetAwaiter();
+        }
+
+
+        Appointment _appointment;
+        public Appointment appointment { get => _appointment; set { SetProperty(ref _appointment, value); } }
+
+        bool _appointmentLoaded;
+        public bool AppointmentLoaded { get => _appointmentLoaded; set { SetProperty(ref _appointmentLoaded, value); } }
+
+        bool _isUpcomingAppointment;
+        public bool IsUpcomingAppointment { get => _isUpcomingAppointment; set { SetProperty(ref _isUpcomingAppointment, value); } }
+
+        bool _hasAttachedContent;
+        public bool HasAttachedContent { get => _hasAttachedContent; set { SetProperty(ref _hasAttachedContent, value); } }
+
+        bool _hasJustificationDocument;
+        public bool HasJustificationDocument { get => _hasJustificationDocument; set { SetProperty(ref _hasJustificationDocument, value); } }
+
+        string _idJustificationFile;
+        public string IdJustificationFile { get => _idJustificationFile; set { SetProperty(ref _idJustificationFile, value); } }
+
+        
+
+
+        /// <summary>
+        /// On any failure the actions bar is hidden and the modal page is popped after the alert,
+        /// so the page never stays open without an appointment.
+        /// </summary>
+        public async Task LoadData()
+        {
+            await MainThread.InvokeOnMainThreadAsync(() => { Dialog.ShowLoading("Carregant", null); });
+            
+            var response = await this.LoadAppointmentDetails(this.AppointmentId);
+            if (response == null || !response.Valid)
+            {
+                this.AppointmentLoaded = false;
+                await MainThread.InvokeOnMainThreadAsync(async () =>
+                {
+                    this.PageDelegate.ShowActionsBarButton(false);
+                    Dialog.HideLoading();
+                    await PageDelegate.DisplayAlert("Error", "No s'han pogut obtenir les dades de la cita. Intenti-ho més tard.", "Continuar");
+                    await PageDelegate.Navigation.PopModalAsync();
+                });
+            }
+            else
+            {
+                this.appointment = response.Appointment;
+                this.AppointmentLoaded = true;
+
+                this.IdJustificationFile = this.appointment.IdJustificationFile;
+                this.HasJustificationDocument = !string.IsNullOrEmpty(this.appointment.IdJustificationFile);
+
+                // Documents must be non-null here; an empty list leaves HasAttachedContent false
+                // and skips the sort.
+                this.HasAttachedContent = this.appointment.Documents.Count > 0;
+                if (this.HasAttachedContent) { this.appointment.Documents.Sort(new AppointmentAttachedDocumentComparer()); }
+
+                await MainThread.InvokeOnMainThreadAsync(() =>
+                {
+                    // The actions bar is offered only while the appointment is PENDING or
+                    // CONFIRMED; other states cannot be confirmed or changed from here.
+                    this.PageDelegate.ShowActionsBarButton((this.appointment.Status == AppointmentStatus.PENDING || this.appointment.Status == AppointmentStatus.CONFIRMED));
+                });
+
+                // Called off the main thread in this branch, unlike the error branch which hides
+                // the dialog inside the main-thread block.
+                Dialog.HideLoading();
+            }           
+        }
+
+
+        /// <summary>
+        /// A null response and an invalid one get the same alert; the loading dialog is hidden on
+        /// every path at the end.
+        /// </summary>
+        public async Task ConfirmAppointment()
+        {
+            Dialog.ShowLoading("Confirmant cita");
+
+            var response = await this.SendAppointmentConfirmation(this.AppointmentId);
+            if (response == null)
+            {
+                await PageDelegate.DisplayAlert("Error", "No s'ha pogut confirmar la cita. Disculpeu les molèsties.", "Continuar");
+            }
+            else if (!response.Valid)
+            {
+                await PageDelegate.DisplayAlert("Error", "No s'ha pogut confirmar la cita. Disculpeu les molèsties.", "Continuar");
+            }
+            else
+            {
+                // Tells the page that the appointments list must be refreshed after a successful
+                // confirmation.
+                this.PageDelegate.NeedReloadAppointmentsList = true;
+                await Task.Delay(1000);
+                this.PageDelegate.ShowAppointmentSuccessConfirmationModal();
+                await Task.Delay(300);
+                // Hidden after confirming so the same appointment cannot be confirmed again from
+                // this page.
+                this.PageDelegate.ShowActionsBarButton(false);
+            }
+
+            Dialog.HideLoading();
+        }
+
+
+        /// <summary>
+        /// Returns null if the patient list or the details request fails. The details are asked for
+        /// with every patient id on the account, so an appointment of any of them can be found.
+        /// </summary>
+        public async Task<AppointmentResponse> LoadAppointmentDetails(string appointmentId)
+        {
+            PatientsResponse patients_request = await this.GetPatients();
+            if (patients_request == null || !patients_request.Valid) { return null; }
+            List<Patient> patients = patients_request.Patients;
+
+            List<string> patient_ids = new List<string>();
+            foreach(Patient patient in patients) { patient_ids.Add(patient.Id);  }
+
+            var response = await appointmentsRestAPIClientService.GetAppointmentDetails(appointmentId, patient_ids);
+            if (response == null || !response.Valid) { return null; }
+            string appointment_patient_id = response.Appointment.IdPatient;
+
+
+            // With a single patient there is nothing to switch, so the stored active patient is
+            // only read when there are two or more.
+            if (patients.Count > 1)
+            {
+                var secureStorage = this.secureStorageService;
+                string? active_patient_json = secureStorage.GetValue("active_patient");
+                // Assumes a stored active patient exists; a missing or unreadable value makes this
+                // throw.
+                Patient? active_patient = JsonSerializer.Deserialize<Patient>(active_patient_json!, JsonDefaults.CaseInsensitive);
+                string active_patient_id = active_patient!.Id;
+
+                if (active_patient_id != appointment_patient_id)
+                {
+                    // The server is switched first; local storage and listeners change only when
+                    // the server accepts, and any failure aborts the whole load.
+                    var response_2 = await SelectActivePatient(appointment_patient_id);
+                    if (response_2 == null) { return null; }
+                    if (!response_2.Valid) { return null; }
+
+                    foreach(var patient_ in patients)
+                    {
+                        if (patient_.Id == appointment_patient_id)
+                        {
+                            var patient_json = JsonSerializer.Serialize(patient_);
+                            secureStorage.SetValue("active_patient", patient_json);
+
+                            // Dispatched to the UI thread so other screens can react to the new
+                            // active patient and the user is told of the switch.
+                            Microsoft.Maui.Controls.Application.Current.Dispatcher.Dispatch(async () =>
+                            {
+                                MessagingCenter.Instance.Send<AppointmentDetailsViewModel>(this, "ActivePatientHasChanged");
+
+                                Acr.UserDialogs.ConfirmConfig.DefaultOkText = "Continuar";
+                                Acr.UserDialogs.ConfirmConfig.DefaultYes = "Continuar";
+                                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(patient_.Fullname + "\nés ara l'usuari actiu de l'aplicació.");
+                            });
+                        }
+                    }
+                }
+            }
+
+            return response;
+        }
+
+
+        public async Task<DefaultResponse> SendAppointmentConfirmation(string appointmentId)
+        {
+            return await appointmentsRestAPIClientService.ConfirmAppointment(appointmentId);
+        }
+
+
+        public async Task<PatientsResponse> GetPatients()
+        {
+            return await patientsRestAPIClientService.GetPatients();
+        }
+
+
+        public async Task<DefaultResponse> SelectActivePatient(string patientId)
+        {
+            SelectPatientRequest request = new SelectPatientRequest { Id = patientId };
+            return await patientsRestAPIClientService.SelectActivePatient(request);
+        }
+    }
+}
