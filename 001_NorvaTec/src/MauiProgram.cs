@@ -5,7 +5,6 @@ using NorvaTec.Services;
 using NorvaTec.ViewModels;
 using NorvaTec.Views;
 using NorvaTec.Views.Shared;
-using CommunityToolkit.Maui;
 using Microsoft.Maui.LifecycleEvents;
 using Plugin.Firebase.Auth;
 using Plugin.Firebase.Bundled.Shared;

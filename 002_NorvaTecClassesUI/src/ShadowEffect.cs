@@ -3,16 +3,14 @@ using Android.Util;
 using Android.Views;
 using NorvaTec;
 using NorvaTec.Classes.UI;
-using FFImageLoading.Forms.Platform;
-using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
+using Microsoft.Maui.Controls.Platform;
 using Color = Android.Graphics.Color;
 using View = Android.Views.View;
 
 namespace NorvaTec.Classes.UI
 {
     /// <summary>
-    /// Xamarin.Forms calls OnAttached when this effect is added to an element, and OnDetached when
+    /// MAUI calls OnAttached when this effect is added to an element, and OnDetached when
     /// it is removed.
     /// </summary>
     public class ShadowEffect : PlatformEffect

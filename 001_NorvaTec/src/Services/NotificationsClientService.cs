@@ -3,11 +3,9 @@ using NorvaTec.Classes.UI;
 using Acr.UserDialogs;
 using Microsoft.Maui.Controls;
 using NorvaTec.ViewModels;
-using NorvaTec.Classes.Network;
 using Microsoft.Extensions.DependencyInjection;
 using Plugin.Firebase.CloudMessaging;
 using System.Text.Json;
-using CommunityToolkit.Maui;
 
 namespace NorvaTec.Services
 {

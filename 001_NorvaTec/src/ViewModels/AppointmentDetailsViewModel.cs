@@ -6,7 +6,6 @@ using Microsoft.Maui.Controls;
 using NorvaTec.Views.MySpace;
 using System.Text.Json;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Views.Utils;
 using NorvaTec.Services;
 using Microsoft.Maui.ApplicationModel;
 

@@ -2,7 +2,6 @@ using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views.MySpace;
-using NorvaTec.Views.Utils;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Microsoft.Maui.Controls;
-using NorvaTec.Classes.BaseClasses;
 using NorvaTec.Models;
 using System.Diagnostics;
 using NorvaTec.Services;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Text.Json;
 using System.Threading.Tasks;
-using NorvaTec.Classes.BaseClasses;
-using NorvaTec.Classes.Constants;
 using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;

@@ -1,11 +1,7 @@
 using System;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
-using CommunityToolkit.Maui.Core.Extensions;
-using NorvaTec.Classes.BaseClasses;
-using NorvaTec.Classes.Constants;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Handlers;
 using NorvaTec.Services;
 using NorvaTec.Views.MySpace;
 using Acr.UserDialogs;

@@ -7,7 +7,6 @@ using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views;
 using NorvaTec.Views.MySpace;
-using NorvaTec.Views.Waiting_Room;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.PlatformConfiguration;

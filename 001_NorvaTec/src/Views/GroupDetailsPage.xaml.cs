@@ -1,13 +1,10 @@
 using NorvaTec.Classes.UI;
 using NorvaTec.Models;
 using NorvaTec.Services;
-using NorvaTec.ViewModels.Groups.GroupDetails;
 using NorvaTec.Views.Groups;
 using NorvaTec.Views.Groups.GroupDetails;
 using Microsoft.Maui.Controls;
-using CommunityToolkit.Maui.Views;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Views.Groups.GroupDetails.Centers;
 using Acr.UserDialogs;
 
 namespace NorvaTec.Views

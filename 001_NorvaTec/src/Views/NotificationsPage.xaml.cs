@@ -3,7 +3,6 @@ using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;
-using NorvaTec.Views.ModalPages;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 

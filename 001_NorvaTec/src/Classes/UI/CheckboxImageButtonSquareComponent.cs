@@ -1,4 +1,3 @@
-using NorvaTec.Classes.Common;
 using System;
 using Microsoft.Maui.Controls;
 

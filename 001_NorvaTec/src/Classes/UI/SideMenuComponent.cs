@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.Text.Json;
 using NorvaTec.Views;
 using NorvaTec.Views.Shared;
-using NorvaTec.Views.Navigation;
 using NorvaTec.ViewModels;
 using NorvaTec.Views.MySpace;
 

@@ -1,14 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Classes.View;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views;
 using NorvaTec.Views.MySpace;
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Core.Extensions;
 using static Microsoft.Maui.LifecycleEvents.AndroidLifecycle;
 
 namespace NorvaTec.ViewModels.MySpace

@@ -5,11 +5,8 @@ using System.Threading.Tasks;
 using NorvaTec.Classes.Utils;
 using NorvaTec.Services;
 using NorvaTec.Views.MySpace;
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Platform;
-using static Android.Provider.ContactsContract.CommonDataKinds;
 using NorvaTec.Models;
 
 namespace NorvaTec.ViewModels.MySpace

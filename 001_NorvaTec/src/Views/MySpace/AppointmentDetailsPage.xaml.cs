@@ -1,10 +1,8 @@
 using NorvaTec.Classes;
 using NorvaTec.Classes.UI;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Exceptions.RestAPI;
 using NorvaTec.Models;
 using NorvaTec.Services;
-using NorvaTec.Views.MySpace.Appointments.Actions;
 using NorvaTec.Views.Shared;
 using Microsoft.Maui.ApplicationModel;
 using System;
@@ -12,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using static System.Net.Mime.MediaTypeNames;
-using NorvaTec.Classes.Platform;
 using NorvaTec.ViewModels;
 
 namespace NorvaTec.Views.MySpace

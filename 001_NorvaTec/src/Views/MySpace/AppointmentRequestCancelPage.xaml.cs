@@ -1,5 +1,3 @@
-using NorvaTec.Extensions.Constants;
-using NorvaTec.Extensions.Helpers;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;

@@ -1,4 +1,3 @@
-using NorvaTec.Extensions.Constants;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;

@@ -1,6 +1,5 @@
 using NorvaTec.Classes.Utils;
 using NorvaTec.ViewModels;
-using static NorvaTec.Classes.Utils.Enums;
 
 namespace NorvaTec.Views.MySpace;
 

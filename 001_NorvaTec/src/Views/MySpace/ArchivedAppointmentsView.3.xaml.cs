@@ -1,12 +1,4 @@
-using NorvaTec.Exceptions;
-using NorvaTec.Helper;
-using NorvaTec.Interface;
-using NorvaTec.Resources;
-using NorvaTec.Service;
-using NorvaTec.ViewModel.Appointments;
 using NorvaTec.ViewModels;
-using NorvaTec.ViewModels.MySpace.Appointments;
-using NorvaTec.Views.MyPFD;
 using Microsoft.Maui.Storage;
 
 namespace NorvaTec.Views.MySpace

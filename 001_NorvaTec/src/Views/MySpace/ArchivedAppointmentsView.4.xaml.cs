@@ -1,13 +1,6 @@
 namespace NorvaTec.Views.MySpace;
 
-using Messaging.Enums;
-using Messaging.Models;
-using Domain;
-using ViewModels;
-using Services;
 
-using CommunityToolkit.Maui.Core;
-using CommunityToolkit.Maui.Views;
 
 using Microsoft.Maui.Controls;
 

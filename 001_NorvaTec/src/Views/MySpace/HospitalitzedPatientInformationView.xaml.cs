@@ -2,7 +2,6 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 
-using NorvaTec.Models.MySpace.HospitalizedPatient;
 using NorvaTec.Services;
 using NorvaTec.ViewModels.MySpace;
 

@@ -3,7 +3,6 @@ using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views.Shared;
 using NorvaTec.ViewModels;
-using CommunityToolkit.Maui.Extensions;
 
 namespace NorvaTec.Views.MySpace;
 

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Extensions;
 using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;

@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Extensions;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Classes.Utils;

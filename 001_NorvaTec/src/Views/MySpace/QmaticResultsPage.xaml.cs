@@ -1,6 +1,5 @@
 using NorvaTec.Classes.UI;
 using NorvaTec.Classes.Utils;
-using NorvaTec.Managers;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;

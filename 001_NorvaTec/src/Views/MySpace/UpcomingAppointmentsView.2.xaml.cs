@@ -1,14 +1,10 @@
 using NorvaTec.Classes.UI;
-using NorvaTec.Extensions.XamarinForms;
 using NorvaTec.Models;
-using NorvaTec.Resources.Fonts;
 using NorvaTec.ViewModels;
 using System;
 using Microsoft.Maui;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
-using NorvaTec.Views.Shared.Controls;
-using static NorvaTec.Views.Shared.Controls.AppointmentsCalendar;
 using Microsoft.Maui.Controls;
 using System.Linq;
 

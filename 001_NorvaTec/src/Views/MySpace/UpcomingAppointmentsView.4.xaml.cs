@@ -1,6 +1,4 @@
-using NorvaTec.Interfaces;
 using NorvaTec.Models;
-using NorvaTec.UserDialogInterfaces;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Dispatching;
 

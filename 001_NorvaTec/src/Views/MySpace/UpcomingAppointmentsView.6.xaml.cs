@@ -1,7 +1,4 @@
 using Acr.UserDialogs;
-using NorvaTec.Constants;
-using NorvaTec.Services.Rest;
-using NorvaTec.Utilities;
 using NorvaTec.ViewModels;
 using Microsoft.Maui.Animations;
 using Microsoft.Maui.Controls;

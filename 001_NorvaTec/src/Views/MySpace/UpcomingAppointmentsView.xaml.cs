@@ -1,12 +1,7 @@
-using Zenrato.Views.MySpace;
-using Zenrato.Views.MySpace.Home;
 using NorvaTec.Classes.UI;
-using NorvaTec.Classes.UtilClasses;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;
-using NorvaTec.Views.MySpace.Appointments;
-using NorvaTec.Views.UI;
 using Plugin.Maui.Calendar.Controls;
 using Plugin.Maui.Calendar.Models;
 using System.Globalization;
@@ -15,8 +10,6 @@ using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui;
 using Plugin.Firebase.CloudMessaging;
 using Microsoft.Maui.ApplicationModel;
-using AppointmentListCell = NorvaTec.Views.MySpace.Appointments.AppointmentListCell;
-using AppointmentCalendarCell = NorvaTec.Views.MySpace.Appointments.AppointmentCalendarCell;
 
 namespace NorvaTec.Views.MySpace;
 

@@ -1,8 +1,3 @@
-using NorvaTec.Common;
-using NorvaTec.DataServices.Impl;
-using NorvaTec.Helpers;
-using NorvaTec.Model.ZenratoApi;
-using NorvaTec.PopUps;
 using NorvaTec.Services;
 
 namespace NorvaTec.Views.Urgencies

@@ -2,7 +2,6 @@ using NorvaTec.Services;
 using NorvaTec.ViewModels;
 using NorvaTec.Views.Shared;
 using NorvaTec.Classes.UI;
-using CommunityToolkit.Maui.Core.Extensions;
 
 namespace NorvaTec.Views.Groups.GroupDetails;
 
