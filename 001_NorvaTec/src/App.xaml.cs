@@ -4,6 +4,11 @@ public partial class App : Application
 {
     private static string _deviceId;
 
+    public App()
+    {
+        InitializeComponent();
+    }
+
     /// <summary>
     /// The device's id: made on the first start and kept for the install.
     /// </summary>

@@ -8,6 +8,11 @@ namespace NorvaTec.Services
 {
     public class NewsRSSReaderService
     {
+        /// <summary>
+        /// Preferences key of the news feed URL; the hospital's feed when it is not set.
+        /// </summary>
+        public const string NewsFeedUrlKey = "news_feed_url";
+
         private List<News> news;
 
         public NewsRSSReaderService()
@@ -37,7 +42,7 @@ namespace NorvaTec.Services
 
         public async Task<NewsResponse> GetNews()
         {
-            news = await LoadRssFeed("https://www.hospital-news.example/ca/corporatiu/comunicacio/noticies/noticies-col/rss.xml");
+            news = await LoadRssFeed(Preferences.Default.Get(NewsFeedUrlKey, "https://www.hospital-news.example/ca/corporatiu/comunicacio/noticies/noticies-col/rss.xml"));
 
             NewsResponse result = new NewsResponse()
             {
