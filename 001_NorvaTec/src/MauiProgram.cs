@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using NorvaTec.Classes.UI;
+using NorvaTec.Classes.Utils;
 using NorvaTec.Droid.Services;
 using NorvaTec.Services;
 using NorvaTec.ViewModels;
@@ -8,12 +9,30 @@ using NorvaTec.Views.Shared;
 using Microsoft.Maui.LifecycleEvents;
 using Plugin.Firebase.Auth;
 using Plugin.Firebase.Bundled.Shared;
+using Plugin.Firebase.Bundled.Platforms.Android;
 using Plugin.Firebase.CloudMessaging;
 
 namespace NorvaTec;
 
 public static class MauiProgram
 {
+    public static MauiApp CreateMauiApp()
+    {
+        var builder = MauiApp.CreateBuilder();
+        builder
+            .UseMauiApp<App>()
+            .RegisterFirebaseServices()
+            .RegisterZenratoServices()
+            .RegisterZenratoViewModels()
+            .RegisterZenratoViews()
+            .RegisterZenratoOtherComponents()
+            .ConfigureEffects(effects => effects.Add<ViewShadowEffect, ShadowEffect>());
+
+        var app = builder.Build();
+        ServiceHelper.Services = app.Services;
+        return app;
+    }
+
     /// <summary>
     /// Wires Firebase into the Android lifecycle and exposes the plugin instances through the
     /// container. It returns the builder so the calls can be chained.
@@ -32,7 +51,7 @@ public static class MauiProgram
                     // The settings enable only cloud messaging and analytics. Auth, Crashlytics,
                     // Firestore, Performance, Realtime Database, Remote Config and Storage all
                     // stay off.
-                    CreateCrossFirebaseSettings();
+                    CrossFirebase.Initialize(activity, CreateCrossFirebaseSettings());
                 });
             });
         });

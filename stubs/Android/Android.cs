@@ -376,7 +376,7 @@ namespace AndroidX.AppCompat.Widget
         {
         }
 
-        public IMenu Menu { get; set; }
+        public virtual IMenu Menu { get; set; }
     }
 }
 

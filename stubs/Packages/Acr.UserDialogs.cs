@@ -2,6 +2,7 @@
 // members that the app calls. Alerts and confirms are shown as MAUI page alerts on the app's current
 // page (the device stand-in answers those); the loading overlay is only kept as state
 // (UserDialogs.LoadingTitle) for the device to show.
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 
 namespace Acr.UserDialogs
@@ -45,6 +46,11 @@ namespace Acr.UserDialogs
     public class UserDialogs : IUserDialogs
     {
         static volatile string loadingTitle;
+
+        static UserDialogs()
+        {
+            AndroidLauncher.NewProcess += () => loadingTitle = null;
+        }
 
         public static IUserDialogs Instance { get; } = new UserDialogs();
 

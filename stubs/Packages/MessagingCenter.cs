@@ -32,6 +32,11 @@ namespace Microsoft.Maui.Controls
 
         public static IMessagingCenter Instance { get; } = new MessagingCenter();
 
+        static MessagingCenter()
+        {
+            AndroidLauncher.NewProcess += () => ((MessagingCenter)Instance).subscriptions.Clear();
+        }
+
         public static void Send<TSender, TArgs>(TSender sender, string message, TArgs args) where TSender : class
         {
             Instance.Send(sender, message, args);

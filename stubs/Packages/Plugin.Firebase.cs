@@ -174,7 +174,12 @@ namespace Plugin.Firebase.CloudMessaging
         public const string ExtraTitle = "gcm.notification.title";
         public const string ExtraBody = "gcm.notification.body";
 
-        internal static readonly FirebaseCloudMessagingImplementation Instance = new FirebaseCloudMessagingImplementation();
+        internal static FirebaseCloudMessagingImplementation Instance = new FirebaseCloudMessagingImplementation();
+
+        static FirebaseCloudMessagingImplementation()
+        {
+            global::Microsoft.Maui.AndroidLauncher.NewProcess += () => Instance = new FirebaseCloudMessagingImplementation();
+        }
 
         readonly object gate = new object();
         readonly HashSet<string> topics = new HashSet<string>();

@@ -1,3 +1,5 @@
+using NorvaTec.Classes.UI;
+
 namespace NorvaTec.Models
 {
     /// <summary>
@@ -19,18 +21,21 @@ namespace NorvaTec.Models
     }
 
     /// <summary>
-    /// Complaint sent from the claim form.
+    /// Complaint sent from the claim form, with the details to answer it.
     /// </summary>
     public class ComplaintRequest
     {
+        public string Name { get; set; }
+        public string Email { get; set; }
         public string Message { get; set; }
     }
 
     /// <summary>
-    /// Opinion sent from "Zenrato escolta".
+    /// Opinion sent from "Zenrato escolta": the satisfaction level chosen and a message.
     /// </summary>
     public class OpinionRequest
     {
+        public SatisfactionLevel SatisfactionLevel { get; set; } = SatisfactionLevel.UNDEFINED;
         public string Message { get; set; }
     }
 }

@@ -18,10 +18,9 @@ public class GroupSubscriptionsClientService
     }
 
     /// <summary>
-    /// async void: callers cannot await it, and the list is cleared before the fetch, so it stays
-    /// empty until the await completes.
+    /// The list is cleared before the fetch, so it stays empty until the await completes.
     /// </summary>
-    public async void Reload()
+    public async Task Reload()
     {
         this.SubscribedGroupTags.Clear();
 
@@ -43,9 +42,10 @@ public class GroupSubscriptionsClientService
 
 
     /// <summary>
-    /// The local list changes only after a non-null result; repeated calls can add duplicates.
+    /// The local list changes only after a non-null result, which is also what it returns;
+    /// repeated calls can add duplicates.
     /// </summary>
-    public async void SubscribeTo(string tag)
+    public async Task<bool> SubscribeTo(string tag)
     {
         var result = await this.notificationsService.SubscribeToTopic(tag);
 
@@ -53,12 +53,14 @@ public class GroupSubscriptionsClientService
         {
             this.SubscribedGroupTags.Add(tag);
         }
+
+        return result != null;
     }
 
     /// <summary>
-    /// Remove drops only the first occurrence of the tag.
+    /// Remove drops only the first occurrence of the tag. Returns whether there was a result.
     /// </summary>
-    public async void UnsubscribeFrom(string tag)
+    public async Task<bool> UnsubscribeFrom(string tag)
     {
         var result = await this.notificationsService.UnsubscribeFromTopic(tag);
 
@@ -66,5 +68,7 @@ public class GroupSubscriptionsClientService
         {
             this.SubscribedGroupTags.Remove(tag);
         }
+
+        return result != null;
     }
 }

@@ -638,12 +638,13 @@ namespace NorvaTec.Services
         {
             Microsoft.Maui.Controls.Application.Current!.Dispatcher.Dispatch(() =>
             {
-                // Badge colours depend only on the server count, while the number shown adds the
-                // local count. With 0 server and 2 local unread, "2" is drawn transparent.
-                Color textColor = this.UnreadServerNotificationsCount.ToString() == "0" ? Microsoft.Maui.Graphics.Colors.Transparent : Microsoft.Maui.Graphics.Colors.Red;
-                Color backgroundColor = this.UnreadServerNotificationsCount.ToString() == "0" ? Microsoft.Maui.Graphics.Colors.Transparent : Microsoft.Maui.Graphics.Colors.White;
+                // The badge shows the server and local unread counts together, and is transparent
+                // when both are 0.
+                string unreadCount = (this.UnreadServerNotificationsCount + this.UnreadLocalNotificationsCount).ToString();
+                Color textColor = unreadCount == "0" ? Microsoft.Maui.Graphics.Colors.Transparent : Microsoft.Maui.Graphics.Colors.White;
+                Color backgroundColor = unreadCount == "0" ? Microsoft.Maui.Graphics.Colors.Transparent : Microsoft.Maui.Graphics.Colors.Red;
 
-                this.toolbarItemBadgeService.SetBadge(page, item, (this.UnreadServerNotificationsCount + this.UnreadLocalNotificationsCount).ToString(), textColor, backgroundColor, true, 12.5f);
+                this.toolbarItemBadgeService.SetBadge(page, item, unreadCount, backgroundColor, textColor, true, 12.5f);
             });
         }
 

@@ -151,19 +151,21 @@ namespace NorvaTec.ViewModels
 
         /// <summary>
         /// Unlike the waiting-room version, this refreshes the status from the server first. Bits 0
-        /// and 16 together allow the menu, and bit 19 allows the waiting room.
+        /// and 16 together allow the menu, bit 18 the appointment confirmation, and bit 19 the
+        /// waiting room.
         /// </summary>
         public async Task<AssistanceStatus> GetActivePatientAssistanceStatus()
         {
             var status = await LoadAssistenceStatus();
             if (status == null)
-                return new AssistanceStatus { CanChooseMenu = false, CanEnterWaitingRoom = false };
+                return new AssistanceStatus { CanChooseMenu = false, CanEnterWaitingRoom = false, CanConfirmAppointments = false };
 
             var value = status.Value;
             return new AssistanceStatus
             {
                 CanChooseMenu = ((value >> 0) & 1) == 1 && ((value >> 16) & 1) == 1,
-                CanEnterWaitingRoom = ((value >> 19) & 1) == 1
+                CanEnterWaitingRoom = ((value >> 19) & 1) == 1,
+                CanConfirmAppointments = ((value >> 18) & 1) == 1
             };
         }
 

@@ -89,6 +89,15 @@ namespace NorvaTec.ViewModels
         string _idJustificationFile;
         public string IdJustificationFile { get => _idJustificationFile; set { SetProperty(ref _idJustificationFile, value); } }
 
+        bool _canConfirmAppointment;
+        public bool CanConfirmAppointment { get => _canConfirmAppointment; set { SetProperty(ref _canConfirmAppointment, value); } }
+
+        /// <summary>
+        /// Links shown under the appointment; no response field fills them yet, so the list is
+        /// empty.
+        /// </summary>
+        public List<AppointmentInfoLink> InfoLinks { get; } = new List<AppointmentInfoLink>();
+
         
 
 
@@ -114,8 +123,12 @@ namespace NorvaTec.ViewModels
             }
             else
             {
+                // The status shown is the upcoming one only when the page shows a status at all.
+                response.Appointment.IsUpcoming = this.IsUpcomingAppointment;
                 this.appointment = response.Appointment;
                 this.AppointmentLoaded = true;
+                // Only a proposed (pending) upcoming appointment can be accepted.
+                this.CanConfirmAppointment = this.IsUpcomingAppointment && this.appointment.Status == AppointmentStatus.PENDING;
 
                 this.IdJustificationFile = this.appointment.IdJustificationFile;
                 this.HasJustificationDocument = !string.IsNullOrEmpty(this.appointment.IdJustificationFile);
@@ -132,8 +145,6 @@ namespace NorvaTec.ViewModels
                     this.PageDelegate.ShowActionsBarButton((this.appointment.Status == AppointmentStatus.PENDING || this.appointment.Status == AppointmentStatus.CONFIRMED));
                 });
 
-                // Called off the main thread in this branch, unlike the error branch which hides
-                // the dialog inside the main-thread block.
                 Dialog.HideLoading();
             }           
         }
@@ -161,6 +172,7 @@ namespace NorvaTec.ViewModels
                 // Tells the page that the appointments list must be refreshed after a successful
                 // confirmation.
                 this.PageDelegate.NeedReloadAppointmentsList = true;
+                this.CanConfirmAppointment = false;
                 await Task.Delay(1000);
                 this.PageDelegate.ShowAppointmentSuccessConfirmationModal();
                 await Task.Delay(300);

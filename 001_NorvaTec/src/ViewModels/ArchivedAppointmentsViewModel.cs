@@ -147,7 +147,7 @@ namespace NorvaTec.ViewModels
         /// <summary>
         /// Any exception is swallowed, so a failed load leaves the view cleared with no message.
         /// </summary>
-        async Task ExecuteLoadAppointmentsCommand()
+        public async Task ExecuteLoadAppointmentsCommand()
         {
             try
             {

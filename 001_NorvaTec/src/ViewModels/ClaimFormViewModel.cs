@@ -15,7 +15,7 @@ namespace NorvaTec.ViewModels
         private readonly ClaimFormPage PageDelegate;
 
 
-        public ComplaintRequest complaint;
+        public ComplaintRequest complaint { get; set; }
 
 
         public ClaimFormViewModel(ContactRestAPIClientService _contactRestAPIClientService, ClaimFormPage _pageDelegate)

@@ -25,6 +25,9 @@ namespace NorvaTec.ViewModels
         string HoldedPatientId;
         PatientRequestUnbindHoldedPatientPage PageDelegate;
 
+        public string TitlePage => "Desvincular pacient a càrrec";
+        public string SubtitlePage => "Podeu sol·licitar que aquest usuari a càrrec deixi d'estar vinculat al vostre compte.";
+
         bool _showRequestForm;
         public bool ShowRequestForm
         {

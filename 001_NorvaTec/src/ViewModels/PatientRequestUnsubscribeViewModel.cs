@@ -44,6 +44,9 @@ namespace NorvaTec.ViewModels
             }
         }
 
+        public string TitlePage => "Baixa usuari registrat";
+        public string SubtitlePage => "Podeu sol·licitar la baixa com a usuari registrat a l'app Zenrato. Si voleu, indiqueu-ne el motiu.";
+
         string _message;
         public string Message {
             get => _message;    

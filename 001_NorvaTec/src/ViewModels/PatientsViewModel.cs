@@ -25,6 +25,16 @@ namespace NorvaTec.ViewModels
             set => SetProperty(ref _patients, value);
         }
 
+        private Patient _selectedMyPatient;
+        /// <summary>
+        /// The active patient, the one the server flags as selected in the loaded list.
+        /// </summary>
+        public Patient SelectedMyPatient
+        {
+            get => _selectedMyPatient;
+            set => SetProperty(ref _selectedMyPatient, value);
+        }
+
         private bool _hasMultiplePatients = false;
         public bool HasMultiplePatients
         {
@@ -75,6 +85,7 @@ namespace NorvaTec.ViewModels
                 {
                     Patients.Add(patient);
                 }
+                SelectedMyPatient = Patients.FirstOrDefault(p => p.IsSelected);
 
 
                 // A single linked patient, or none, counts as not multiple.

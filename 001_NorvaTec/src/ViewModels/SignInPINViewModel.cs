@@ -35,6 +35,11 @@ namespace NorvaTec.ViewModels
             {
                 MessagingCenter.Unsubscribe<LockScreenViewModel>(this, "LockScreenPINIsValid");
 
+                // A keypad no longer shown (its page closed, or the tràmits shown instead) has
+                // nothing to unlock.
+                if (ContentViewDelegate.Window == null)
+                    return;
+
                 await SuccessUnlock();
             });
         }

@@ -79,7 +79,7 @@ namespace NorvaTec.ViewModels
         /// </summary>
         public async Task LoadMenuOptions()
         {
-            LoadAssistenceStatus();
+            await LoadAssistenceStatus();
             if (options == null)
             {
                 await MainThread.InvokeOnMainThreadAsync(async () => await ContentPageDelegate.DisplayAlert("Error", "No s'han pogut descarregar algunes de les opcions del menú. Intenti-ho més tard.", "Continuar"));
@@ -132,8 +132,11 @@ namespace NorvaTec.ViewModels
             MessagingCenter.Instance.Send(this, "ReloadSideMenu");
         }
 
-        public void LoadAssistenceStatus()
+        public async Task LoadAssistenceStatus()
         {
+            // Fetched for the active patient each time, so the shortcuts follow a patient switch
+            // and a restart.
+            await patientsRestAPIClientService.GetAssistenceStatus();
             options = patientsRestAPIClientService.tramitsDisponibles;
         }
 

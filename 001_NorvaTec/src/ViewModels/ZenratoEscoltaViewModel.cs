@@ -7,7 +7,7 @@ namespace NorvaTec.ViewModels
     public class ZenratoEscoltaViewModel: BaseViewModel
     {
         private readonly ContactRestAPIClientService contactRestAPIClientService;
-        public OpinionRequest opinion;
+        public OpinionRequest opinion { get; set; }
 
         private ZenratoEscoltaPage PageDelegate;
 
@@ -28,8 +28,8 @@ namespace NorvaTec.ViewModels
         {
             Dialog.ShowLoading("Enviant dades");
 
-            // An empty message is sent as a single space.
-            if(opinion.Message == "")
+            // An empty message, or none typed, is sent as a single space.
+            if(string.IsNullOrEmpty(opinion.Message))
             {
                 opinion.Message = " ";
             }

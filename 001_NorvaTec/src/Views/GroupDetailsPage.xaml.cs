@@ -24,6 +24,7 @@ namespace NorvaTec.Views
         private Label TitleLabel;
         private StackLayout TitleContainer;
         bool modalViewOpened;
+        Action<ContentTypeListView, object> openWebView;
 
         public GroupDetailsPage(GroupsPersistentDataStore _groupsPersistentDataStore, HospitalPersistentDataStore _hospitalPersistentDataStore, NotificationsClientService _notificationsClientService, string groupTitle, string groupId, ViewModels.ContentExtended startContent = null)
         {
@@ -47,7 +48,8 @@ namespace NorvaTec.Views
             this.Title = "";
 
             modalViewOpened = false;
-            MessagingCenter.Subscribe<ContentTypeListView, object>(this, "OpenWebView", async (obj, content) =>
+            // Subscribed in OnAppearing, since a page pushed over this one unsubscribes it.
+            openWebView = async (obj, content) =>
             {
                 // On iOS, plain http links are offered in the device browser after confirmation
                 // instead of the in-app web view; the comparison ignores case, so https and other
@@ -72,7 +74,7 @@ namespace NorvaTec.Views
                     await Navigation.PushModalAsync(new NavigationPage(new Shared.WebViewPage(((ViewModels.ContentExtended)content).Title, ((ViewModels.ContentExtended)content).ParsedLink())) { BarBackgroundColor = Color.FromArgb("#0071b9") });
                 }
 
-            });
+            };
 
 
             String imagePath = this.hospitalPersistentDataStore.http.APIUrl() + "/files/group/" + groupId + "/image/";
@@ -228,6 +230,8 @@ namespace NorvaTec.Views
                 Dispatcher.Dispatch(async () =>
                 {
                     await Task.Delay(1000);
+                    // As for OpenWebView, so the push keeps the OpenWebView subscription.
+                    modalViewOpened = true;
                     await Navigation.PushModalAsync(new NavigationPage(new Shared.WebViewPage(startContent.Title, startContent.ParsedLink())) { BarBackgroundColor = Color.FromArgb("#0071b9") });
                 });
             }
@@ -238,6 +242,11 @@ namespace NorvaTec.Views
         {
             base.OnAppearing();
             SideMenu.CurrentPage = this;
+            // Still subscribed when returning from the modal web view.
+            if (!modalViewOpened)
+            {
+                MessagingCenter.Subscribe<ContentTypeListView, object>(this, "OpenWebView", openWebView);
+            }
             // Returning from the modal web view lands here, so the flag is cleared and a later
             // disappearance unsubscribes normally.
             modalViewOpened = false;

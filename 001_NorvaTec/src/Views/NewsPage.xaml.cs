@@ -111,6 +111,15 @@ public partial class NewsPage : ZenratoContentPage
         listOfNews.SelectedItem = null;
     }
 
+    private async void OnNewsSelected(object sender, SelectedItemChangedEventArgs e)
+    {
+        // The selection is cleared in OnDisappearing, which raises this again with no item.
+        if (e.SelectedItem == null)
+            return;
+
+        await this.Navigation.PushAsync(PageFactory.CreateNewsDetailPage((News)e.SelectedItem));
+    }
+
     private async void ShowNotifications(object sender, EventArgs e)
     {
         await this.Navigation.PushAsync(PageFactory.CreateNotificationsPage());

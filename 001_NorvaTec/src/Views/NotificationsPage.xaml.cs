@@ -14,13 +14,28 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
     private readonly SecureStorageService secureStorage;
     private SideMenuComponent SideMenu;
 
-    public NotificationsPage()
+    private NotificationsViewModel viewModel;
+
+    public NotificationsPage(SecureStorageService _secureStorage, NotificationsClientService _notificationsClientService)
 	{
+		Section = new Section
+		{
+			Id = SectionIdentificator.NOTIFICACIONS,
+			Title = "Centre de notificacions",
+			IsRoot = true,
+			Image = "icona_menu_notificacions",
+			IsRestricted = false
+		};
 		InitializeComponent();
-		ToolbarItems.Clear();
-		logoImage.Source = Settings.SMALL_LOGO_NAME;
-		secureStorage = new SecureStorageService();
-		notificationsClientService = new NotificationsClientService();
+		logoImage.Source = Models.Settings.SMALL_LOGO_NAME;
+		secureStorage = _secureStorage;
+		notificationsClientService = _notificationsClientService;
+
+		SideMenu = SideMenuComponent.instancia;
+		SideMenu.CurrentPage = this;
+
+		Title = "Notificacions";
+		BindingContext = viewModel = new NotificationsViewModel(notificationsClientService);
 
 		NotificationsItemsList.ItemSelected += (sender, e) =>
 		{
@@ -118,6 +133,12 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
                     await ShowMessage("Cal que estigui autentificat per a poder accedir a la fitxa de la cita.");
                 }
                 break;
+
+            // Waiting-room notifications need no sign-in; the lock screen comes first only for a
+            // signed-in user whose app is locked.
+            case NotificationType.WAITING_ROOM:
+                ShowWaitingRoom(notification.IdAppointment, haveToLock && isLocked);
+                break;
         }
 
 		// This runs after every branch, including when the appointment was refused or the lock
@@ -160,6 +181,30 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
         ShowAppointmentDetailsModal(args.AppointmentId, false);
     }
 
+    private void ShowWaitingRoom(string referenceId, bool locked)
+    {
+        if (locked)
+        {
+            LockScreenWithSelectedSectionPageData lockScreenWithSelectedSectionData = new LockScreenWithSelectedSectionPageData
+            {
+                SectionId = SectionIdentificator.NONE,
+                IsCancelable = true,
+                ReferenceId = referenceId,
+                OnUnlockCallback = OnUnlockWaitingRoomCallbackEventHandler
+            };
+            MessagingCenter.Instance.Send<NotificationsPage, LockScreenWithSelectedSectionPageData>(this, "LockScreen", lockScreenWithSelectedSectionData);
+        }
+        else
+        {
+            ShowWaitingRoomDetailsModal(referenceId, true);
+        }
+    }
+
+    private void OnUnlockWaitingRoomCallbackEventHandler(object sender, OnUnlockCallbackEventArgs args)
+    {
+        ShowWaitingRoomDetailsModal(args.ReferenceId, true);
+    }
+
     protected override void OnAppearing()
     {
         base.OnAppearing();
@@ -170,6 +215,18 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
         int pageMargins = DeviceInfo.Platform == DevicePlatform.iOS ? 64 : 55;
 
         this.NotificationsItemsList.HeightRequest = Application.Current.MainPage.Height - pageMargins;
+
+        // The list is read again on each appearance, with the server's notifications fetched
+        // anew, and whenever the service reports a change while the page is shown.
+        _ = viewModel.LoadNotifications();
+        MessagingCenter.Subscribe<NotificationsClientService>(this, "ReloadNotificationsList", (sender) =>
+        {
+            viewModel.ReloadNotifications();
+        });
+        MessagingCenter.Subscribe<NotificationsClientService>(this, "RedrawNotificationsList", (sender) =>
+        {
+            viewModel.ReloadNotifications();
+        });
 
         // The delay lets the page finish laying out before the side menu is attached to
         // LayoutContainer. The loadedScrollView check keeps a later appearance from attaching it
@@ -201,6 +258,8 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
 	{
 		base.OnDisappearing();
 		MessagingCenter.Unsubscribe<NotificationsClientService>(this, "UpdateNotificationsBadge");
+		MessagingCenter.Unsubscribe<NotificationsClientService>(this, "ReloadNotificationsList");
+		MessagingCenter.Unsubscribe<NotificationsClientService>(this, "RedrawNotificationsList");
 
         // An open side menu is animated closed so the page does not come back with it showing.
         if (SideMenu.MenuShowing)

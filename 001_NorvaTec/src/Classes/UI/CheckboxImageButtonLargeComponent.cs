@@ -10,6 +10,31 @@ namespace NorvaTec.Classes.UI
 
         private event EventHandler onCheckboxChanged;
 
+        /// <summary>
+        /// The bell shows isChecked; tapping it raises onCheckboxChangedEventHandler with
+        /// ChangeGroupSubscriptionEventArgs, and tapping the text raises onClickedEventHandler.
+        /// </summary>
+        public CheckboxImageButtonLargeComponent(string text, string imageSource, string index, bool isChecked, EventHandler onClickedEventHandler, EventHandler onCheckboxChangedEventHandler)
+            : base(index, onClickedEventHandler)
+        {
+            IsChecked = isChecked;
+            onCheckboxChanged = onCheckboxChangedEventHandler;
+
+            Grid layout = CreateLayout(text, imageSource, OnButtonPressed);
+
+            SubscriptionButton = new ImageButton
+            {
+                AutomationId = "SubscriptionButton_" + index,
+                WidthRequest = 40,
+                HeightRequest = 40
+            };
+            SubscriptionButton.Clicked += Button_Clicked;
+            layout.Add(SubscriptionButton, 2, 0);
+            ReloadSubscriptionButtonImage();
+
+            Content = layout;
+        }
+
         private void ReloadSubscriptionButtonImage()
         {
             // The image always mirrors IsChecked, so call this after every change to it.

@@ -10,6 +10,33 @@ namespace NorvaTec.Classes.UI
 
         private event EventHandler onCheckboxChanged;
 
+        /// <summary>
+        /// The bell shows isChecked; tapping it raises onCheckboxChangedEventHandler with
+        /// ChangeGroupSubscriptionEventArgs, and tapping the text raises onClickedEventHandler.
+        /// </summary>
+        public CheckboxImageButtonSquareComponent(string text, string imageSource, string index, bool isChecked, EventHandler onClickedEventHandler, EventHandler onCheckboxChangedEventHandler)
+            : base(index, onClickedEventHandler)
+        {
+            IsChecked = isChecked;
+            onCheckboxChanged = onCheckboxChangedEventHandler;
+
+            Grid layout = CreateLayout(text, imageSource, OnButtonPressed);
+
+            SubscriptionButton = new ImageButton
+            {
+                AutomationId = "SubscriptionButton_" + index,
+                HorizontalOptions = LayoutOptions.End,
+                VerticalOptions = LayoutOptions.Start,
+                WidthRequest = 40,
+                HeightRequest = 40
+            };
+            SubscriptionButton.Clicked += Button_Clicked;
+            layout.Add(SubscriptionButton, 0, 0);
+            ReloadSubscriptionButtonImage();
+
+            Content = layout;
+        }
+
         private void ReloadSubscriptionButtonImage()
         {
             // The image always mirrors IsChecked, so call this after every change to it.

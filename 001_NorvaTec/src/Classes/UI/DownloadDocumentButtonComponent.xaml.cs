@@ -282,6 +282,62 @@ namespace NorvaTec.Classes.UI
             OnClicked();
         }
 
+        /// <summary>
+        /// Builds the button again from the current property values: a button of ButtonWidth
+        /// centred in AreaWidth, with the image, if any, at its right end.
+        /// </summary>
+        public void RenderButton()
+        {
+            var button = new Button
+            {
+                Text = ButtonText,
+                TextColor = ButtonColor,
+                BackgroundColor = ButtonBackgroundColor,
+                FontSize = ButtonFontSize,
+                FontAttributes = ButtonFontAttributes,
+                CornerRadius = ButtonCornerRadius,
+                BorderColor = ButtonBorderColor,
+                BorderWidth = ButtonBorderWidth,
+                HeightRequest = ButtonHeight
+            };
+            button.Clicked += OnButtonPressed;
+
+            ButtonImage = new Image
+            {
+                Source = ImageName,
+                HeightRequest = ButtonHeight / 2,
+                InputTransparent = true,
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+
+            ContentGrid = new Grid
+            {
+                ColumnSpacing = 0,
+                RowSpacing = 0
+            };
+            ContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+            ContentGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(ButtonHeight) });
+            ContentGrid.Add(button, 0, 0);
+            Grid.SetColumnSpan(button, 2);
+            ContentGrid.Add(ButtonImage, 1, 0);
+
+            ContentContainer = new ContentView
+            {
+                Content = ContentGrid
+            };
+
+            MainContainer = new AbsoluteLayout
+            {
+                WidthRequest = AreaWidth,
+                HeightRequest = ButtonHeight
+            };
+            AbsoluteLayout.SetLayoutBounds(ContentContainer, new Rect((AreaWidth - ButtonWidth) / 2, 0, ButtonWidth, ButtonHeight));
+            MainContainer.Children.Add(ContentContainer);
+
+            Content = MainContainer;
+        }
+
     }
 
 }

@@ -35,6 +35,28 @@ namespace NorvaTec.Classes.UI
 
         private event EventHandler onHighlightTab;
 
+        public SatisfactionLevelButtonComponent(string imageNameSelected, string imageNameUnselected, int buttonWidth, SatisfactionLevel satisfactionLevel,
+            EventHandler onHighlightTabEventHandler, EventHandler onTabSelectedEventHandler)
+        {
+            this.imageNameSelected = imageNameSelected;
+            this.imageNameUnselected = imageNameUnselected;
+            this.buttonWidth = buttonWidth;
+            this.satisfactionLevelIndex = satisfactionLevel;
+            this.onHighlightTab = onHighlightTabEventHandler;
+            this.onTabSelected = onTabSelectedEventHandler;
+
+            this.imageButton = new ImageButton
+            {
+                AutomationId = "SatisfactionLevelButton_" + satisfactionLevel,
+                Source = imageNameUnselected,
+                WidthRequest = buttonWidth,
+                HeightRequest = buttonWidth,
+                BackgroundColor = Colors.Transparent
+            };
+            this.imageButton.Clicked += OnImageButtonClicked;
+            this.Content = this.imageButton;
+        }
+
         /// <summary>
         /// True shows the selected image, false the unselected one.
         /// </summary>

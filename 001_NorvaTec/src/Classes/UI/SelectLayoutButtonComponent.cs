@@ -22,6 +22,30 @@ namespace NorvaTec.Classes.UI
         private event EventHandler onButtonSelected;
 
         /// <summary>
+        /// The image is drawn under a transparent button of the same size that takes the tap.
+        /// </summary>
+        public SelectLayoutButtonComponent(Image image, int index, EventHandler onButtonSelectedEventHandler)
+        {
+            this.index = index;
+            this.currentImage = image;
+            this.onButtonSelected = onButtonSelectedEventHandler;
+
+            this.tabButton = new Button
+            {
+                AutomationId = "SelectLayoutButton_" + index,
+                BackgroundColor = Colors.Transparent
+            };
+            this.tabButton.Clicked += OnTabButtonClicked;
+            AbsoluteLayout.SetLayoutBounds(this.tabButton, new Rect(0, 0, 1, 1));
+            AbsoluteLayout.SetLayoutFlags(this.tabButton, Microsoft.Maui.Layouts.AbsoluteLayoutFlags.All);
+
+            AbsoluteLayout layout = new AbsoluteLayout();
+            layout.Children.Add(this.currentImage);
+            layout.Children.Add(this.tabButton);
+            this.Content = layout;
+        }
+
+        /// <summary>
         /// True hides this button, since it stands for the layout already shown.
         /// </summary>
         public void Highlight(bool value)

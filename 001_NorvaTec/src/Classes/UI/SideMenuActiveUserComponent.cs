@@ -20,6 +20,25 @@ namespace NorvaTec.Classes.UI
         private EventHandler OnSelectSettings;
         private Patient? ActivePatient = null;
 
+        public SideMenuActiveUserComponent(SecureStorageService _secureStorageService, EventHandler _onSelectChangeActivePatient, EventHandler _onSelectSettings)
+        {
+            InitializeComponent();
+
+            this.secureStorageService = _secureStorageService;
+            this.OnSelectChangeActivePatient = _onSelectChangeActivePatient;
+            this.OnSelectSettings = _onSelectSettings;
+
+            MessagingCenter.Subscribe<App>(this, "ActivePatientHasChanged", OnActivePatientChangedByApp);
+            MessagingCenter.Subscribe<MySpacePage>(this, "ActivePatientHasChanged", OnActivePatientChangedByMySpacePage);
+            MessagingCenter.Subscribe<AppointmentsPage>(this, "ActivePatientHasChanged", OnActivePatientChangedByAppointmentsPage);
+            MessagingCenter.Subscribe<PatientsPage>(this, "ActivePatientHasChanged", OnActivePatientChangedByPatientsPage);
+            MessagingCenter.Subscribe<ActivePatientIndicatorView>(this, "ActivePatientHasChanged", OnActivePatientChangedByIndicatorView);
+            MessagingCenter.Subscribe<PatientRequestUnbindHoldedPatientViewModel>(this, "ActivePatientHasChanged", OnActivePatientChangedByUnbindViewModel);
+            MessagingCenter.Subscribe<SideMenuComponent>(this, "ActivePatientHasChanged", OnActivePatientChangedBySideMenu);
+            MessagingCenter.Subscribe<SetupPINViewModel>(this, "ActivePatientHasChanged", OnActivePatientChangedBySetupPIN);
+            MessagingCenter.Subscribe<AppointmentDetailsViewModel>(this, "ActivePatientHasChanged", OnActivePatientChangedByAppointmentDetails);
+        }
+
         /// <summary>
         /// Reads the active patient from secure storage and fills the header, or clears and hides
         /// it.

@@ -9,6 +9,8 @@ using NorvaTec.Views;
 using NorvaTec.Views.Shared;
 using NorvaTec.ViewModels;
 using NorvaTec.Views.MySpace;
+using NorvaTec.Views.WaitingRoom;
+using Microsoft.Maui.Layouts;
 
 namespace NorvaTec.Classes.UI;
 
@@ -29,6 +31,7 @@ public class SideMenuComponent
     public ZenratoContentPage CurrentPage;
 
     ObservableCollection<Section> Sections;
+    VerticalStackLayout SectionsContainer;
 
     public const int MENU_ROW_HEIGHT = 52;
 
@@ -74,6 +77,90 @@ public class SideMenuComponent
         CurrentPage = _page;
 
         Sections = new ObservableCollection<Section>();
+    }
+
+    /// <summary>
+    /// Builds the menu panel of the current page inside its layout: the active-user header, one
+    /// row per section, and the button that closes the menu when tapped outside it.
+    /// </summary>
+    public void InitWithLayout(AbsoluteLayout layout)
+    {
+        Container = layout;
+        Dialog = UserDialogs.Instance;
+
+        var automationId = $"ScrollView_Sections_{CurrentPage.GetType().ToString()}";
+        foreach (var child in Container.Children.Where(x => x.AutomationId == automationId || x == OutSideButton).ToList())
+        {
+            Container.Children.Remove(child);
+        }
+
+        ActiveUserIndicator = new SideMenuActiveUserComponent(secureStorageService, OnSelectPatientButtonClicked, OnSelectSettingsButtonClicked);
+        SectionsContainer = new VerticalStackLayout();
+        LoadSections();
+        ActiveUserIndicator.LoadActivePatient();
+
+        ScrollView = new ScrollView
+        {
+            AutomationId = automationId,
+            BackgroundColor = Colors.White,
+            TranslationX = Microsoft.Maui.Controls.Application.Current.MainPage.Width,
+            Content = new VerticalStackLayout { Children = { ActiveUserIndicator, SectionsContainer } }
+        };
+        AbsoluteLayout.SetLayoutBounds(ScrollView, new Rect(0, 0, 0, 0));
+        AbsoluteLayout.SetLayoutFlags(ScrollView, AbsoluteLayoutFlags.All);
+
+        OutSideButton = new Button { BackgroundColor = Colors.Black, Opacity = 0, IsVisible = false };
+        OutSideButton.Clicked += async (sender, args) => await AnimateMenu();
+        AbsoluteLayout.SetLayoutFlags(OutSideButton, AbsoluteLayoutFlags.All);
+
+        MenuShowing = false;
+        Container.Children.Add(OutSideButton);
+        Container.Children.Add(ScrollView);
+
+        if (!IsInitialized)
+        {
+            MessagingCenter.Subscribe<SetupPINViewModel>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<TramitsViewModel>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<PatientsPage>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<UnbindDeviceViewModel>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<AppointmentsPage>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<ActivePatientIndicatorView>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<AppointmentDetailsViewModel>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<PatientRequestUnbindHoldedPatientViewModel>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
+        }
+        IsInitialized = true;
+    }
+
+    void ReloadSideMenu()
+    {
+        LoadSections();
+        ActiveUserIndicator?.LoadActivePatient();
+    }
+
+    /// <summary>
+    /// One row per section; a tap opens it.
+    /// </summary>
+    void RenderSections()
+    {
+        if (SectionsContainer == null)
+            return;
+
+        SectionsContainer.Children.Clear();
+        foreach (Section section in Sections)
+        {
+            Button row = new Button
+            {
+                Text = section.Title,
+                ImageSource = section.Image,
+                HeightRequest = MENU_ROW_HEIGHT,
+                Padding = new Thickness(section.IsRoot ? 20 : 40, 0, 0, 0),
+                FontAttributes = section.IsSelected ? FontAttributes.Bold : FontAttributes.None,
+                BackgroundColor = Colors.White,
+                TextColor = Color.FromArgb("#0071b9")
+            };
+            row.Clicked += (sender, args) => OpenSection(section);
+            SectionsContainer.Children.Add(row);
+        }
     }
 
     private bool IsDebugUser() {
@@ -174,6 +261,7 @@ public class SideMenuComponent
             Sections.Add(sectionEnquestes);
             Sections.Add(sectionNotificacions);
         }
+        RenderSections();
     }
 
     /// <summary>

@@ -5,7 +5,6 @@ using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views;
 using NorvaTec.Views.MySpace;
-using static Microsoft.Maui.LifecycleEvents.AndroidLifecycle;
 
 namespace NorvaTec.ViewModels.MySpace
 {
@@ -81,7 +80,7 @@ namespace NorvaTec.ViewModels.MySpace
 
                 // Null and invalid responses get the same message and leave the previously shown
                 // names untouched.
-                string errorMsg = "No s'han pogut carregar les peticions pendents, provi-ho més tard.";
+                string errorMsg = "No s'ha pogut carregar la informació del pacient ingressat, provi-ho més tard.";
                 if (hospitalizedPatientInfo == null)
                 {
                     Dialog.HideLoading();

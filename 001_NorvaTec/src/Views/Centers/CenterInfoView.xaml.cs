@@ -7,6 +7,14 @@ public partial class CenterInfoView : ContentView
 	double InfoItemsListHeight;
 	int InfoItemsListCount;
 
+	public CenterInfoView(CenterDetailsViewModel viewModel)
+	{
+		InitializeComponent();
+		BindingContext = viewModel;
+		// One height report is expected per info entry before the list is sized.
+		InfoItemsListCount = viewModel.Info.Count;
+	}
+
 	private void UpdateListHeight(object sender, OnHeightCalculatedEventArgs args)
 	{
 		InfoItemsListHeight += args.Height;

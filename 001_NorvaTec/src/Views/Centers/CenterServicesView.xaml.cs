@@ -11,6 +11,13 @@ public partial class CenterServicesView : ContentView
     private double ServiceItemsListHeight;
     private int ServiceItemsListCount;
 
+    public CenterServicesView(CenterDetailsViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+        ServiceItemsListCount = viewModel.ServiceItemsCount;
+    }
+
     /// <summary>
     /// Each item cell raises this once its height is known; heights accumulate until the countdown
     /// reaches zero, then the list height is set in one step.
@@ -19,8 +26,7 @@ public partial class CenterServicesView : ContentView
     {
         ServiceItemsListHeight += args.Height;
 
-        // The countdown starts at zero, so the first event already applies a height; afterwards it
-        // is reset to the model's item count for the next pass.
+        // The countdown starts at the model's item count and is reset to it for the next pass.
         if (--ServiceItemsListCount <= 0)
         {
             int numberOfGroups = ((CenterDetailsViewModel)BindingContext).Services.Count;

@@ -9,6 +9,14 @@ public partial class HearthView : ContentView
 {
     private double ProjectItemsListHeight = 0;
     private int ProjectItemsListCount = 0;
+
+    public HearthView(ContributeProjectsViewModel viewModel)
+    {
+        InitializeComponent();
+        BindingContext = viewModel;
+        // One height report is expected per project before the list is sized.
+        ProjectItemsListCount = viewModel.Projects.Count;
+    }
     
     /// <summary>
     /// Each item reports its measured height here; heights are summed until the countdown of
@@ -37,6 +45,7 @@ public partial class HearthView : ContentView
             return;
 
         var item = (ProjectItemViewModel)e.SelectedItem;
+        ProjectItemsList.SelectedItem = null;
         await Browser.Default.OpenAsync(new Uri(item.Link));
     }
 }

@@ -202,9 +202,6 @@ public partial class EmergenciesWaitingRoomPage : ZenratoContentPage
     {
         base.OnDisappearing();
 
-        // Detaches the patient-change handler, so an indicator created in the constructor stops
-        // reloading after the page first disappears.
-        if (activePatientIndicatorView != null) activePatientIndicatorView.OnChangeActivePatient -= OnChangeActivePatient;
         MessagingCenter.Unsubscribe<NotificationsClientService>(this, "UpdateNotificationsBadge");
 
         // Closes an open menu so the next page does not inherit it showing.

@@ -7,6 +7,11 @@ public partial class ContentTypeListView : ContentView
 {
   public event EventHandler<OnHeightCalculatedEventArgs> OnHeightCalculated;
 
+  public ContentTypeListView()
+  {
+    InitializeComponent();
+  }
+
   private async Task CalculateHeight()
   {
     // The delay gives layout time to assign bounds; a zero height reports nothing.
@@ -31,6 +36,9 @@ public partial class ContentTypeListView : ContentView
       return;
 
     MessagingCenter.Instance.Send(this, "OpenWebView", e.SelectedItem);
+    // Clearing the selection lets the same content be opened again; the event it raises again
+    // carries no item.
+    ContentsList.SelectedItem = null;
   }
   
   async void OnContentsLoaded(object s, EventArgs e)

@@ -79,12 +79,7 @@ namespace NorvaTec.Views.MySpace
 
             ActionsEnabled = false;
 
-            // The view model is built on a thread-pool thread, so BindingContext and ViewModel are
-            // assigned after the constructor returns; handlers that use ViewModel before then see
-            // null.
-            Task.Run(async () => {
-                BindingContext = ViewModel = new AppointmentDetailsViewModel(secureStorageService, appointmentsRestAPIClientService, patientsRestAPIClientService, this, AppointmentId, IsUpcomingAppointment);
-            });
+            BindingContext = ViewModel = new AppointmentDetailsViewModel(secureStorageService, appointmentsRestAPIClientService, patientsRestAPIClientService, this, AppointmentId, IsUpcomingAppointment);
         }
 
         protected override void OnAppearing()
@@ -104,6 +99,7 @@ namespace NorvaTec.Views.MySpace
         public void ShowActionsBarButton(bool value)
         {
             ActionsEnabled = value;
+            ActionsContainer.IsVisible = value;
             if (ActionsEnabled)
                 toolBarItemOptions.IconImageSource = ImageSource.FromFile("icona_menu_desbordat_negatiu.png") as FileImageSource;
             else

@@ -4,6 +4,7 @@ using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;
 using NorvaTec.Views.Shared;
+using Microsoft.Maui.Layouts;
 using System.Text.Json;
 
 namespace NorvaTec.Views.MySpace
@@ -26,7 +27,6 @@ namespace NorvaTec.Views.MySpace
         private Grid scrollLayoutContainer;
         private bool archivedAppointmentsLoaded = false;
         private bool patientsLoaded = false;
-        private AppointmentDetailsPage activeAppointmentDetailsPage;
 
         // Atribut per més tard fer navegar a una visita concreta
         private string initialAppointmentId;
@@ -449,10 +449,8 @@ namespace NorvaTec.Views.MySpace
                         await archivedAppointmentsView.LoadAppointments(true);
 
                     }
-                    // When NeedReloadData is false, the loading dialog shown above is never hidden
-                    // here.
-                    UserDialogs.Instance.HideLoading();
                 }
+                UserDialogs.Instance.HideLoading();
             }
            
         }

@@ -1,6 +1,12 @@
 using NorvaTec.Classes.UI;
+using NorvaTec.Classes.Utils;
+using NorvaTec.Models;
+using NorvaTec.Services;
 using NorvaTec.ViewModels;
+using Plugin.Maui.Calendar.Enums;
+using Plugin.Maui.Calendar.Models;
 using Microsoft.Maui;
+using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Layouts;
@@ -28,9 +34,197 @@ public partial class ArchivedAppointmentsView : ContentView
     private StackLayout AppointmentsCalendarContainer;
     private ListView CalendarAppointmentsItemsList;
 
-    public ArchivedAppointmentsView()
+    readonly AppointmentsRestAPIClientService appointmentsRestAPIClientService;
+    private string _patientId;
+
+    public string PatientId
     {
+        get => _patientId;
+        set
+        {
+            _patientId = value;
+            if (viewModel != null)
+            {
+                viewModel.PatientId = value;
+            }
+        }
+    }
+
+    ArchivedAppointmentsViewModel viewModel;
+    public AppointmentsPage DelegatePage { get; set; }
+
+    SelectAppointmentLayoutButtonBarComponent selectAppointmentLayoutBarButton;
+
+    Plugin.Maui.Calendar.Controls.Calendar AppointmentsCalendar;
+
+    /// <summary>
+    /// Completed once the view is placed in the page, which happens only when its tab is first
+    /// selected.
+    /// </summary>
+    readonly TaskCompletionSource<bool> loaded = new TaskCompletionSource<bool>();
+    public Task WhenLoaded => loaded.Task;
+
+    /// <summary>
+    /// Static, so every instance shares one template; the factory builds a new cell per header.
+    /// </summary>
+    static readonly DataTemplate GroupHeaderTemplate = new DataTemplate(() =>
+    {
+        var label = new Label
+        {
+            TextColor = Color.FromArgb("#0071B9"),
+            FontAttributes = FontAttributes.None,
+            Margin = new Thickness(24, 22, 0, 8)
+        };
+        // Header text is each group's Key.
+        label.SetBinding(Label.TextProperty, new Binding("Key"));
+        label.FontSize = Device.GetNamedSize(NamedSize.Medium, label.GetType());
+
+        var layout = new StackLayout
+        {
+            VerticalOptions = LayoutOptions.FillAndExpand,
+            Padding = new Thickness(5),
+            BackgroundColor = Color.FromArgb("#E5F3FD")
+        };
+        layout.Children.Add(label);
+
+        return new ViewCell
+        {
+            Height = 56,
+            View = layout
+        };
+    });
+
+    public ArchivedAppointmentsView(AppointmentsRestAPIClientService appointmentsRestAPIClientService, AppointmentsPage parentPage, string patientId)
+    {
+        this.appointmentsRestAPIClientService = appointmentsRestAPIClientService;
+        DelegatePage = parentPage;
+        PatientId = patientId;
         InitializeComponent();
+        InitializeView();
+    }
+
+    void InitializeView()
+    {
+        BindingContext = viewModel = new ArchivedAppointmentsViewModel(appointmentsRestAPIClientService, this, PatientId);
+
+        viewModel.ShowAppointmentsAsList = true;
+
+        selectAppointmentLayoutBarButton = new SelectAppointmentLayoutButtonBarComponent(onSelectedOptionIndex);
+
+        AppointmentsCalendar = new Plugin.Maui.Calendar.Controls.Calendar
+        {
+            CalendarView = ECalendarViewType.MonthView,
+        };
+        AppointmentsCalendar.PropertyChanged += AppointmentsCalendar_PropertyChanged;
+        CalendarAppointmentsItemsList.ItemSelected += AppointmentTapped;
+
+        // Index 0 puts the layout bar ahead of the container's existing children.
+        ArchivedAppointmentsContainer.Children.Insert(0, selectAppointmentLayoutBarButton);
+        AppointmentsCalendarContainer.Children.Add(AppointmentsCalendar);
+    }
+
+    protected override void OnParentSet()
+    {
+        base.OnParentSet();
+        if (Parent != null)
+        {
+            loaded.TrySetResult(true);
+        }
+    }
+
+    void AppointmentsCalendar_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == "SelectedDate")
+        {
+            var HasEvents = false;
+            var SelectedDateColor = Colors.Transparent;
+            var keyValuePair = AppointmentsCalendar.Events.FirstOrDefault(x => x.Key == AppointmentsCalendar.SelectedDate);
+
+            if (keyValuePair.Key.Year > 1900)
+            {
+                if (keyValuePair.Value.Count > 0)
+                {
+                    HasEvents = true;
+                    SelectedDateColor = ((List<AppointmentDate>)keyValuePair.Value)[0].HasAttended ? Color.FromArgb("#3C91BF") : Color.FromArgb("#F73C33");
+                }
+            }
+
+            AppointmentsCalendar.SelectedDayTextColor = HasEvents ? Colors.White : Color.FromArgb("#3C91BF");
+            AppointmentsCalendar.SelectedDateColor = HasEvents ? Colors.White : Color.FromArgb("#3C91BF");
+            AppointmentsCalendar.EventIndicatorSelectedTextColor = HasEvents ? Colors.White : Color.FromArgb("#3C91BF");
+            AppointmentsCalendar.SelectedDayBackgroundColor = HasEvents ? SelectedDateColor : Colors.White;
+        }
+    }
+
+    /// <summary>
+    /// One calendar event per day, blue when the day's first appointment was attended and red
+    /// when not; the most recent day is selected.
+    /// </summary>
+    public async Task UpdateCalendarViewWithAppointmentsAsync(List<Appointment> appointments)
+    {
+        await MainThread.InvokeOnMainThreadAsync(() =>
+        {
+            selectAppointmentLayoutBarButton.IsVisible = appointments.Count > 0;
+
+            var events = new EventCollection();
+            foreach (var day in appointments.GroupBy(appointment => appointment.DateString))
+            {
+                var itemsDay = day.Select(appointment => new AppointmentDate(appointment.Timestamp) { HasAttended = appointment.HasAttended }).ToList();
+                var dayEvent = new DayEventCollection<AppointmentDate>(itemsDay[0].HasAttended ? Color.FromArgb("#3C91BF") : Color.FromArgb("#F73C33"), Colors.Transparent);
+                dayEvent.AddRange(itemsDay);
+                events.Add(itemsDay[0].timestamp, dayEvent);
+            }
+
+            AppointmentsCalendar.Events = events;
+            if (events.Count > 0)
+            {
+                AppointmentsCalendar.SelectedDate = events.Keys.Max();
+            }
+        });
+    }
+
+    public void CleanData()
+    {
+        viewModel.CleanData();
+    }
+
+    public async Task LoadAppointments(bool forceReload = false)
+    {
+        if (viewModel.Appointments.Count == 0 || forceReload)
+        {
+            await viewModel.ExecuteLoadAppointmentsCommand();
+        }
+    }
+
+    void onSelectedOptionIndex(Object sender, EventArgs args)
+    {
+        SelectAppointmentLayoutButtonEventArgs event_args = args as SelectAppointmentLayoutButtonEventArgs;
+
+        switch (event_args.buttonIndex)
+        {
+            //calendar
+            case 0:
+                viewModel.ShowAppointmentsAsList = false;
+                break;
+            //list
+            case 1:
+                viewModel.ShowAppointmentsAsList = true;
+                break;
+        }
+    }
+
+    private void AppointmentTapped(object sender, SelectedItemChangedEventArgs e)
+    {
+        // A null selection holds no appointment to open, so it is ignored.
+        if (e.SelectedItem == null)
+        {
+            return;
+        }
+
+        ((ListView)sender).SelectedItem = null; // de-select
+
+        var appointment = (AppointmentCalendarItemViewModel)e.SelectedItem;
+        DelegatePage.ShowAppointmentDetailsModal(appointment.AppointmentId, false);
     }
 
     /// <summary>
@@ -116,7 +310,7 @@ public partial class ArchivedAppointmentsView : ContentView
         AppointmentsItemsList.SetBinding(IsVisibleProperty, new Binding("ShowAppointmentsAsList", BindingMode.OneWay));
         AppointmentsItemsList.SetBinding(ItemsView.ItemsSourceProperty, new Binding("Appointments"));
         SetFullBounds(AppointmentsItemsList);
-        AppointmentsItemsList.ItemTemplate = new DataTemplate(new AppointmentItemTemplate { root = this }.LoadDataTemplate);
+        AppointmentsItemsList.ItemTemplate = CreateAppointmentItemTemplate();
         ContentContainer.Children.Add(AppointmentsItemsList);
 
         AppointmentsItemsCalendar = new StackLayout
@@ -185,8 +379,8 @@ public partial class ArchivedAppointmentsView : ContentView
         };
         CalendarAppointmentsItemsList.SetBinding(ListView.ItemsSourceProperty, new Binding("GroupedAppointments"));
         SetFullBounds(CalendarAppointmentsItemsList);
-        CalendarAppointmentsItemsList.GroupHeaderTemplate = new DataTemplate(new GroupHeaderTemplate { root = this }.LoadDataTemplate);
-        CalendarAppointmentsItemsList.ItemTemplate = new DataTemplate(new CalendarAppointmentTemplate { root = this }.LoadDataTemplate);
+        CalendarAppointmentsItemsList.GroupHeaderTemplate = GroupHeaderTemplate;
+        CalendarAppointmentsItemsList.ItemTemplate = CreateCalendarItemTemplate();
         calendarListContainer.Children.Add(CalendarAppointmentsItemsList);
 
         AppointmentsItemsCalendar.Children.Add(calendarListContainer);
@@ -294,5 +488,33 @@ public partial class ArchivedAppointmentsView : ContentView
     {
         AbsoluteLayout.SetLayoutBounds(view, FullBounds);
         AbsoluteLayout.SetLayoutFlags(view, AbsoluteLayoutFlags.SizeProportional);
+    }
+
+    private DataTemplate CreateAppointmentItemTemplate()
+    {
+        return new DataTemplate(() =>
+        {
+            var itemView = new AppointmentItemView();
+            // Binds the whole item, not a property of it.
+            itemView.SetBinding(AppointmentItemView.AppointmentProperty, new Binding("."));
+            // Each item's own binding context is the appointment, so the command is bound through
+            // the element named ArchivedView to reach the screen's view model.
+            itemView.SetBinding(AppointmentItemView.ShowDetailsCommandProperty,
+                new Binding("BindingContext.ShowDetailsCommand", source: ArchivedView));
+            return itemView;
+        });
+    }
+
+    private static DataTemplate CreateCalendarItemTemplate()
+    {
+        // The factory runs per created row, giving each row its own card.
+        return new DataTemplate(() =>
+        {
+            var itemView = new AppointmentCalendarItemView();
+            // Path "." binds the card's BindingContext to the row's own context, so each card
+            // shows the appointment that row is bound to.
+            itemView.SetBinding(BindingContextProperty, new Binding("."));
+            return new ViewCell { View = itemView };
+        });
     }
 }

@@ -51,7 +51,8 @@ namespace NorvaTec.Views.MySpace
         internal void UpdateView(DisplayInfoChangedEventArgs args, HospitalizedPatientPage parentPage)
         {
             bool goesToOriginal = false;
-            if (args.DisplayInfo.Orientation == DisplayOrientation.Landscape)
+            // Portrait restores the whole tab; landscape shows the video alone.
+            if (args.DisplayInfo.Orientation != DisplayOrientation.Landscape)
             {
                 this.VideoContentLayout.WidthRequest = Application.Current.MainPage.Width;
                 this.VideoContentLayout.HeightRequest = Application.Current.MainPage.Width * 0.566f;

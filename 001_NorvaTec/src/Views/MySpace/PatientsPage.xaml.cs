@@ -5,6 +5,7 @@ using NorvaTec.Classes.UI;
 using NorvaTec.ViewModels;
 using NorvaTec.Views.Shared;
 using Acr.UserDialogs;
+using System.Text.Json;
 
 namespace NorvaTec.Views.MySpace;
 
@@ -142,7 +143,7 @@ public partial class PatientsPage : ZenratoContentPage
                 secureStorageService.SetValue("active_patient_can_enter_waiting_room", newPatientAssistanceStatus.CanEnterWaitingRoom ? "true" : "false", false);
 
                 secureStorageService.DeleteKey("active_patient_can_confirm_appointments");
-                secureStorageService.SetValue("active_patient_can_confirm_appointments", newPatientAssistanceStatus.CanEnterWaitingRoom ? "true" : "false", false);
+                secureStorageService.SetValue("active_patient_can_confirm_appointments", newPatientAssistanceStatus.CanConfirmAppointments ? "true" : "false", false);
 
                 // Forcem refresc del Side Menu
                 MessagingCenter.Instance.Send(this, "ReloadSideMenu");
@@ -168,12 +169,13 @@ public partial class PatientsPage : ZenratoContentPage
 	public async Task<AssistanceStatus> GetActivePatientAssistanceStatus()
 	{
 		uint? tramitsDisponibles = await LoadAssistenceStatus();
-		// With no status available, both permissions default to false.
+		// With no status available, every permission defaults to false.
 		if (!tramitsDisponibles.HasValue)
 		{
 			return new AssistanceStatus {
 				CanChooseMenu = false,
-				CanEnterWaitingRoom = false
+				CanEnterWaitingRoom = false,
+				CanConfirmAppointments = false
 			};
 		}
 
@@ -181,7 +183,8 @@ public partial class PatientsPage : ZenratoContentPage
 				
 		return new AssistanceStatus {
 			CanChooseMenu = ((mask & 1) == 1) && (((mask >> 16) & 1) == 1),
-			CanEnterWaitingRoom = (((mask >> 19) & 1) == 1)
+			CanEnterWaitingRoom = (((mask >> 19) & 1) == 1),
+			CanConfirmAppointments = (((mask >> 18) & 1) == 1)
 		};
 	}
 
@@ -248,13 +251,18 @@ public partial class PatientsPage : ZenratoContentPage
 			Image = "icona_menu_tramits_zenrato_pacients",
 			IsRestricted = true
 		};
-		// Read once at construction; a user_id stored later is not picked up by this page
-		// instance.
-		PatientId = Preferences.Get("user_id", "");
+		// The account holder: the patient in charge that the profile pages act for.
+		if (this.secureStorageService.HasKey("main_patient"))
+		{
+			PatientId = JsonSerializer.Deserialize<Patient>(this.secureStorageService.GetValue("main_patient"), JsonDefaults.CaseInsensitive).Id;
+		}
 
 		InitializeComponent();
 
-		BindingContext = viewModel = new PatientsViewModel(this.patientsRestAPIClientService);
+		this.SideMenu = SideMenuComponent.instancia;
+		this.SideMenu.CurrentPage = this;
+
+		BindingContext = viewModel = new PatientsViewModel(this.patientsRestAPIClientService, this, PatientId);
 
 		// Subscriure pantalla a events disparats des del menú
 		MessagingCenter.Instance.Subscribe<SideMenuComponent>(this, "ReloadPatients",

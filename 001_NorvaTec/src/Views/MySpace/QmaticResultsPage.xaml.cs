@@ -20,6 +20,39 @@ public partial class QmaticResultsPage : ZenratoContentPage
 	ActivePatientIndicatorView activePatientIndicatorView;
 	QmaticResultsViewModel viewModel;
 	
+	public QmaticResultsPage(PatientsRestAPIClientService _patientsRestAPIClient, NotificationsClientService _notificationsClientService, AppointmentsRestAPIClientService _appointmentsRestAPIClientService, SecureStorageService _secureStorageService)
+	{
+		patientsRestAPIClient = _patientsRestAPIClient;
+		notificationsClientService = _notificationsClientService;
+		appointmentsRestAPIClientService = _appointmentsRestAPIClientService;
+		secureStorageService = _secureStorageService;
+		Section = new Section
+		{
+			Id = SectionIdentificator.CONFIRMAR_CITA,
+			Title = "Confirmació de cita",
+			IsRoot = false,
+			Image = "icona_menu_tramits_zenrato_confirmar_cita",
+			IsRestricted = true
+		};
+		InitializeComponent();
+		NavigationPage.SetBackButtonTitle(this, "");
+		Title = "Confirmació de cita";
+
+		SideMenu = SideMenuComponent.instancia;
+		SideMenu.CurrentPage = this;
+
+		activePatientIndicatorView = new ActivePatientIndicatorView(secureStorageService, patientsRestAPIClient)
+		{
+			Page = this,
+			ShowSwitchPatientButton = true,
+			OnChangeActivePatient = OnChangeActivePatient
+		};
+		// Index zero keeps the active patient indicator above the appointments.
+		StackLayoutContainer.Children.Insert(0, activePatientIndicatorView);
+
+		BindingContext = viewModel = new QmaticResultsViewModel(secureStorageService, appointmentsRestAPIClientService, this);
+	}
+
 	public async Task ConfirmAndLoadAppointments(bool forceReload = false)
 	{
 		// Loads only when the list is empty unless forceReload is set, so returning to the page
@@ -73,11 +106,18 @@ public partial class QmaticResultsPage : ZenratoContentPage
             {
                 SideMenu.InitWithLayout(LayoutContainer);
             }
+            await ConfirmAndLoadAppointments();
         });
     }
-    void OnChangeActivePatient(object sender, EventArgs args)
+    async void OnChangeActivePatient(object sender, EventArgs args)
     {
-        _ = Navigation.NavigationStack.Count;
+        // The switch applies only while the page is on a navigation stack; the tickets are
+        // fetched again for the new active patient.
+        if (Navigation.NavigationStack.Count > 0)
+        {
+            viewModel.PatientId = ((ChangeActivePatientEventArgs)args).PatientId;
+            await ConfirmAndLoadAppointments(true);
+        }
     }
     protected override void OnDisappearing()
 	{

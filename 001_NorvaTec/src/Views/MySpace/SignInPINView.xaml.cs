@@ -183,7 +183,12 @@ public partial class SignInPINView : ContentView
             secureStorageService.DeleteKey("active_patient_can_choose_menu");
             secureStorageService.DeleteKey("active_patient_can_enter_waiting_room");
             secureStorageService.DeleteKey("active_patient_can_confirm_appointments");
+            secureStorageService.DeleteKey("active_patient_can_see_waiting_list");
+            secureStorageService.DeleteKey("active_patient_is_emergencies_patient");
+            secureStorageService.DeleteKey("active_patient_is_hospitalized");
             secureStorageService.DeleteKey("locked");
+            secureStorageService.DeleteKey("uid");
+            secureStorageService.DeleteKey("username");
 
             ContentPageDelegate.ShowSignIn();
         }

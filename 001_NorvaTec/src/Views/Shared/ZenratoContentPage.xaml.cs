@@ -122,5 +122,6 @@ public partial class ZenratoContentPage : ContentPage
 
     private void OnDismissAppointmentSuccessConfirmationModal(object sender, EventArgs args)
     {
+        activeAppointmentDetailsPage.ReloadAppointment();
     }
 }

@@ -11,6 +11,18 @@ public partial class GroupContentsView : ContentView
 
     double ContentTypesListHeight;
     int ContentTypesListCount;
+
+    public GroupContentsView(GroupsPersistentDataStore _groupsPersistentDataStore, string groupId)
+    {
+        groupsPersistentDataStore = _groupsPersistentDataStore;
+        InitializeComponent();
+
+        GroupContentsViewModel viewModel = new GroupContentsViewModel(groupsPersistentDataStore, groupId);
+        BindingContext = viewModel;
+        // One height report is awaited from each folder before the list is sized.
+        ContentTypesListCount = viewModel.Contents.Count;
+    }
+
     /// <summary>
     /// Each row reports its height once; when the countdown reaches zero the sum plus 135 becomes
     /// the list height. With three rows of 80, the list is 375.
@@ -42,6 +54,9 @@ public partial class GroupContentsView : ContentView
         this.ContentTypesListHeight += size;
         ContentTypesList.HeightRequest = ContentTypesListHeight;
         ContentTypesList.MinimumHeightRequest = ContentTypesListHeight;
+        // Clearing the selection lets the same folder be tapped again to close it; the event it
+        // raises again carries no item.
+        ContentTypesList.SelectedItem = null;
         //obligamos a que no quede la ultima casilla del contenido seleccionado sin título
 
         if (DeviceInfo.Platform == DevicePlatform.iOS)
