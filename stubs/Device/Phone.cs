@@ -32,7 +32,7 @@ public class Phone
 
         AndroidScreen.AnswerAlert = (title, message, accept, cancel) =>
         {
-            string[] buttons = cancel == null ? new[] { accept } : new[] { accept, cancel };
+            string[] buttons = new[] { accept, cancel }.Where(b => b != null).ToArray();
             string answer = Answer($"[alert] {title}: {message}", buttons);
             return Task.FromResult(answer == accept);
         };
@@ -104,15 +104,23 @@ public class Phone
     {
         Button button when !string.IsNullOrEmpty(button.Text) => $"[{button.Text}]",
         ImageButton image => $"[image {image.Source}]",
-        Image image when image.GestureRecognizers.Count > 0 => $"[image {image.Source}]",
+        Image image when image.GestureRecognizers.Count > 0 || Overlay(image) != null => $"[image {image.Source}]",
         Entry entry => $"<{Name(entry) ?? entry.Placeholder}: {(entry.IsPassword ? new string('*', entry.Text?.Length ?? 0) : entry.Text)}>",
         Editor editor => $"<{Name(editor) ?? editor.Placeholder}: {editor.Text}>",
-        Switch toggle => $"({(toggle.IsToggled ? "on" : "off")}) {Name(toggle)}",
-        CheckBox check => $"({(check.IsChecked ? "x" : " ")}) {Name(check)}",
+        Switch toggle => $"({(toggle.IsToggled ? "on" : "off")}) {SwitchName(toggle)}",
+        CheckBox check => $"({(check.IsChecked ? "x" : " ")}) {SwitchName(check)}",
         Label label when !string.IsNullOrWhiteSpace(label.Text ?? label.FormattedText?.ToString()) => (label.Text ?? label.FormattedText.ToString()).Trim(),
-        WebView web => $"[web {(web.Source as UrlWebViewSource)?.Url}]",
+        WebView web => $"[web {(web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html}]",
+        CarouselView carousel => "carousel: " + string.Join(", ", carousel.ItemsSource?.Cast<object>() ?? Array.Empty<object>()),
         _ => null
     };
+
+    /// <summary>A button with no text laid over the image in the same layout: a tap on the image hits it.</summary>
+    static Button Overlay(Image image) =>
+        (image.Parent as Layout)?.Children.OfType<Button>().FirstOrDefault(b => string.IsNullOrEmpty(b.Text) && b.ImageSource == null);
+
+    /// <summary>A switch's name, else the text of the label beside it in its layout.</summary>
+    static string SwitchName(Element element) => Name(element) ?? (element.Parent as Layout)?.Children.OfType<Label>().FirstOrDefault()?.Text;
 
     static string Name(Element element)
     {
@@ -201,6 +209,9 @@ public class Phone
             case ImageButton imageButton:
                 ((IButtonController)imageButton).SendClicked();
                 return true;
+            case Image image when Overlay(image) is Button overlay:
+                ((IButtonController)overlay).SendClicked();
+                return true;
             case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap:
                 typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
                     .Invoke(tap, new object[] { view, null });
@@ -250,7 +261,7 @@ public class Phone
     {
         await AndroidScreen.UiThread.Run(() =>
         {
-            var element = Visible(Page).Select(v => v.Item1).FirstOrDefault(e => (e is Switch || e is CheckBox) && Matches(Name(e), name))
+            var element = Visible(Page).Select(v => v.Item1).FirstOrDefault(e => (e is Switch || e is CheckBox) && Matches(SwitchName(e), name))
                 ?? throw new InvalidOperationException($"No switch \"{name}\"");
             if (element is Switch toggle)
                 toggle.IsToggled = !toggle.IsToggled;

@@ -19,10 +19,15 @@ namespace Plugin.Maui.Calendar.Enums
 namespace Plugin.Maui.Calendar.Models
 {
     /// <summary>
-    /// The events of the calendar: a day and its events.
+    /// The events of the calendar: a day and its events. As in the package, a day is keyed by its
+    /// date: the time of the key added is dropped.
     /// </summary>
     public class EventCollection : Dictionary<DateTime, ICollection>
     {
+        public new void Add(DateTime key, ICollection value)
+        {
+            base.Add(key.Date, value);
+        }
     }
 
     /// <summary>
@@ -242,7 +247,7 @@ namespace Plugin.Maui.Calendar.Controls
                     button.BackgroundColor = colors.EventIndicatorColor;
                 }
 
-                button.Clicked += (sender, e) => SelectDay(dayDate);
+                button.Clicked += (sender, e) => SelectedDate = dayDate;
                 daysLayout.Children.Add(button);
             }
 
@@ -253,28 +258,6 @@ namespace Plugin.Maui.Calendar.Controls
             {
                 layout.Children.Add(MonthView.List);
             }
-        }
-
-        /// <summary>
-        /// Selects the day: the key of its events when it has some, so that the selected date is
-        /// the date the events were added with.
-        /// </summary>
-        void SelectDay(DateTime day)
-        {
-            DateTime date = day;
-            if (Events != null)
-            {
-                foreach (DateTime key in Events.Keys)
-                {
-                    if (key.Date == day)
-                    {
-                        date = key;
-                        break;
-                    }
-                }
-            }
-
-            SelectedDate = date;
         }
     }
 }

@@ -78,9 +78,11 @@ namespace NorvaTec.Services
 
         public async Task LoadNotificationsStoredInServer()
         {
-            // The server list is emptied before the credential check, so without uid, jwt,
-            // main_patient and pin the server notifications disappear from the merged list.
+            // The server list and its unread count are emptied before the credential check, so
+            // without uid, jwt, main_patient and pin the server notifications disappear from the
+            // merged list and the badges.
             this.NotificationsStoredInServer.Clear();
+            this.UnreadServerNotificationsCount = 0;
             if (this.secureStorageService.HasKey("uid") &&
                 this.secureStorageService.HasKey("jwt") &&
                 this.secureStorageService.HasKey("main_patient") &&

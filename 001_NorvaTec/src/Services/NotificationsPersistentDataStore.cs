@@ -1,6 +1,7 @@
 using NorvaTec.Models;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text.Json;
 using NorvaTec.Classes.Utils;
 
@@ -43,7 +44,7 @@ namespace NorvaTec.Services
 
         public int GetUnreadNotificationsCount()
         {
-            return 0;
+            return Notifications.Count(notification => notification.IsUnread);
         }
 
         /// <summary>

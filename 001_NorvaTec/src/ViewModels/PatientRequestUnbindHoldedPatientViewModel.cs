@@ -95,6 +95,15 @@ namespace NorvaTec.ViewModels
                         if (secureStorageService.HasKey("active_patient") && secureStorageService.HasKey("main_patient"))
                         {
                             secureStorageService.SetValue("active_patient", secureStorageService.GetValue("main_patient"));
+                            // The menu flags follow the main patient too.
+                            await patientsRestAPIClientService.GetAssistenceStatus();
+                            uint mask = patientsRestAPIClientService.tramitsDisponibles ?? 0;
+                            secureStorageService.SetValue("active_patient_can_choose_menu", (mask & 0x10001) == 0x10001 ? "true" : "false");
+                            secureStorageService.SetValue("active_patient_can_enter_waiting_room", (mask & 0x80000) != 0 ? "true" : "false");
+                            secureStorageService.SetValue("active_patient_can_confirm_appointments", (mask & 0x40000) != 0 ? "true" : "false");
+                            secureStorageService.SetValue("active_patient_can_see_waiting_list", (mask & 0x10) != 0 ? "true" : "false");
+                            secureStorageService.SetValue("active_patient_is_emergencies_patient", (mask & 0x02) != 0 ? "true" : "false");
+                            secureStorageService.SetValue("active_patient_is_hospitalized", (mask & 0x01) != 0 ? "true" : "false");
                             // Subscribers reload the data of whichever patient is now active.
                             MessagingCenter.Instance.Send<PatientRequestUnbindHoldedPatientViewModel>(this, "ActivePatientHasChanged");
                         }

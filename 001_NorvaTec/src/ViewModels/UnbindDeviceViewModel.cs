@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 
+using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
 using NorvaTec.Services;
 
@@ -39,8 +40,9 @@ namespace NorvaTec.ViewModels
         }
 
         /// <summary>
-        /// Removes the token, the user id and name, the PIN, the patients and their rights, and the lock
-        /// flag, so the app is as before signing in; the side menu is rebuilt.
+        /// Removes the token, the user id and name, the PIN, the patients and their rights, the lock
+        /// flag and the notifications shown, so the app is as before signing in; the side menu is
+        /// rebuilt.
         /// </summary>
         void LocalSignOut()
         {
@@ -56,6 +58,7 @@ namespace NorvaTec.ViewModels
             secureStorageService.DeleteKey("active_patient_is_hospitalized");
             secureStorageService.DeleteKey("active_patient_is_emergencies_patient");
             secureStorageService.DeleteKey("locked");
+            ServiceHelper.Get<NotificationsClientService>().Clear();
 
             MessagingCenter.Instance.Send(this, "ReloadSideMenu");
         }

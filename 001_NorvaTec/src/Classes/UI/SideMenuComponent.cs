@@ -123,6 +123,7 @@ public class SideMenuComponent
             MessagingCenter.Subscribe<TramitsViewModel>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
             MessagingCenter.Subscribe<PatientsPage>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
             MessagingCenter.Subscribe<UnbindDeviceViewModel>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
+            MessagingCenter.Subscribe<SignInPINView>(this, "ReloadSideMenu", (sender) => ReloadSideMenu());
             MessagingCenter.Subscribe<AppointmentsPage>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
             MessagingCenter.Subscribe<ActivePatientIndicatorView>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
             MessagingCenter.Subscribe<AppointmentDetailsViewModel>(this, "ActivePatientHasChanged", (sender) => ReloadSideMenu());
@@ -403,11 +404,11 @@ public class SideMenuComponent
 
                             var response = await waitingRoomRestAPIClientService.GetSubscriptions();
                         // Only subscriptions of type "QUI" are kept here. When there is more than
-                        // one, the first one's reference opens the room; with none, the code-entry
-                        // page is shown.
-                        response.Subscriptions = response.Subscriptions.FindAll(x => x.Type == "QUI");
+                        // one, the first one's reference opens the room; with none, or no answer, the
+                        // code-entry page is shown.
+                        response?.Subscriptions = response.Subscriptions.FindAll(x => x.Type == "QUI");
                         UserDialogs.Instance.HideLoading();
-                        if(response.Subscriptions.Count > 0) {
+                        if(response?.Subscriptions.Count > 0) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateWaitingRoomPage(false, response.Subscriptions[0].Reference));
                         } else {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateEnterCodeWaitingRoomPage());
@@ -428,9 +429,9 @@ public class SideMenuComponent
                             var response = await waitingRoomRestAPIClientService.GetSubscriptions();
                         // This is the same flow as the surgery waiting room, but it keeps only
                         // "URG" subscriptions.
-                        response.Subscriptions = response.Subscriptions.FindAll(x => x.Type == "URG");
+                        response?.Subscriptions = response.Subscriptions.FindAll(x => x.Type == "URG");
                         UserDialogs.Instance.HideLoading();
-                        if(response.Subscriptions.Count > 0) {
+                        if(response?.Subscriptions.Count > 0) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateEmergenciesWaitingRoomPage(false, response.Subscriptions[0].Reference));
                         } else {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateEnterCodeEmergenciesWaitingRoomPage());
@@ -619,7 +620,7 @@ public class SideMenuComponent
                 Models.Patient SelectedPatient = allPatGetPatientsRequestsResponse.Patients[indexOfSelectedPatient];
                 var response = await SelectActivePatient(SelectedPatient.Id);
                 if(response != null && response.Valid) {
-                    // The three permission keys are rewritten from the freshly selected patient's
+                    // The permission keys are rewritten from the freshly selected patient's
                     // status before LoadSections, so the rebuilt menu reflects that patient.
                     var assistanceStatus = await GetActivePatientAssistanceStatus();
                     secureStorageService.DeleteKey("active_patient_can_choose_menu");
@@ -631,18 +632,21 @@ public class SideMenuComponent
                     secureStorageService.DeleteKey("active_patient_can_confirm_appointments");
                     secureStorageService.SetValue("active_patient_can_confirm_appointments", assistanceStatus.CanConfirmAppointments ? "true":"false");
 
+                    uint mask = patientsRestAPIClientService.tramitsDisponibles ?? 0;
+                    secureStorageService.SetValue("active_patient_can_see_waiting_list", (mask & 0x10) == 0x10 ? "true":"false");
+                    secureStorageService.SetValue("active_patient_is_emergencies_patient", (mask & 0x02) == 0x02 ? "true":"false");
+                    secureStorageService.SetValue("active_patient_is_hospitalized", (mask & 0x01) == 0x01 ? "true":"false");
+
                     LoadSections();
 
                     secureStorageService.DeleteKey("active_patient");
-                    secureStorageService.DeleteKey("active_patient_can_choose_menu");
-                    secureStorageService.DeleteKey("active_patient_can_enter_waiting_room");
-                    secureStorageService.DeleteKey("active_patient_can_confirm_appointments");
 
                     secureStorageService.SetValue("active_patient", JsonSerializer.Serialize(SelectedPatient));
 
                     // Listeners are notified only after active_patient holds the new serialized
                     // patient, so they read the new value.
                     MessagingCenter.Instance.Send<SideMenuComponent>(this, "ActivePatientHasChanged");
+                    MessagingCenter.Instance.Send<SideMenuComponent>(this, "ReloadPatients");
 
                     ActiveUserIndicator.LoadActivePatient();
 

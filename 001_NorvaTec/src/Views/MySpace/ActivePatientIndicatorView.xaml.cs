@@ -80,6 +80,10 @@ namespace NorvaTec.Views.MySpace
                 secureStorageService.SetValue("active_patient_can_choose_menu", newPatientAssistanceStatus.CanChooseMenu ? "true" : "false");
                 secureStorageService.SetValue("active_patient_can_enter_waiting_room", newPatientAssistanceStatus.CanEnterWaitingRoom ? "true" : "false");
                 secureStorageService.SetValue("active_patient_can_confirm_appointments", newPatientAssistanceStatus.CanConfirmAppointments ? "true" : "false");
+                uint mask = patientsRestAPIClientService.tramitsDisponibles ?? 0;
+                secureStorageService.SetValue("active_patient_can_see_waiting_list", (mask & 0x10) == 0x10 ? "true" : "false");
+                secureStorageService.SetValue("active_patient_is_emergencies_patient", (mask & 0x02) == 0x02 ? "true" : "false");
+                secureStorageService.SetValue("active_patient_is_hospitalized", (mask & 0x01) == 0x01 ? "true" : "false");
 
                 secureStorageService.SetValue("active_patient", JsonSerializer.Serialize(selectedPatient));
                 viewModel.LoadActivePatient();

@@ -281,7 +281,7 @@ namespace NorvaTec.Views.MySpace
         /// The detail page is kept in a field because the confirmation and change-request dismiss
         /// handlers reload it later; those handlers assume a detail modal has been opened first.
         /// </summary>
-        public async void ShowAppointmentDetailsModal(string appointmentId, bool isUpcomingAppointment)
+        public override async void ShowAppointmentDetailsModal(string appointmentId, bool isUpcomingAppointment)
         {
             activeAppointmentDetailsPage = PageFactory.CreateAppointmentDetailsPage(this, appointmentId,
                                                                                                             isUpcomingAppointment, OnDismissAppointmentDetailsModal);

@@ -145,6 +145,11 @@ public partial class PatientsPage : ZenratoContentPage
                 secureStorageService.DeleteKey("active_patient_can_confirm_appointments");
                 secureStorageService.SetValue("active_patient_can_confirm_appointments", newPatientAssistanceStatus.CanConfirmAppointments ? "true" : "false", false);
 
+                uint mask = patientsRestAPIClientService.tramitsDisponibles ?? 0;
+                secureStorageService.SetValue("active_patient_can_see_waiting_list", (mask & 0x10) == 0x10 ? "true" : "false", false);
+                secureStorageService.SetValue("active_patient_is_emergencies_patient", (mask & 0x02) == 0x02 ? "true" : "false", false);
+                secureStorageService.SetValue("active_patient_is_hospitalized", (mask & 0x01) == 0x01 ? "true" : "false", false);
+
                 // Forcem refresc del Side Menu
                 MessagingCenter.Instance.Send(this, "ReloadSideMenu");
 

@@ -189,6 +189,7 @@ public partial class SignInPINView : ContentView
             secureStorageService.DeleteKey("locked");
             secureStorageService.DeleteKey("uid");
             secureStorageService.DeleteKey("username");
+            MessagingCenter.Instance.Send(this, "ReloadSideMenu");
 
             ContentPageDelegate.ShowSignIn();
         }

@@ -99,7 +99,7 @@ public partial class UpcomingAppointmentsView : ContentView
         {
             var HasEvents = false;
             var SelectedDateColor = Colors.Transparent;
-            var keyValuePair = AppointmentsCalendar.Events.FirstOrDefault(x => x.Key == AppointmentsCalendar.SelectedDate);
+            var keyValuePair = AppointmentsCalendar.Events.FirstOrDefault(x => x.Key == AppointmentsCalendar.SelectedDate.Date);
 
             if (keyValuePair.Key.Year > 1900)
             {
@@ -157,7 +157,7 @@ public partial class UpcomingAppointmentsView : ContentView
 
         }
 
-        var selectDate = DateTime.Now;
+        var selectDate = DateTime.MaxValue;
 
         if (groupedAppointments.Count > 0)
         {
@@ -181,7 +181,7 @@ public partial class UpcomingAppointmentsView : ContentView
                     events.Add(itemsDay[0].timestamp, dayEvent);
 
 
-                    if( (selectDate.Date == DateTime.Now.Date) || ( selectDate > itemsDay[0].timestamp ) )
+                    if( selectDate > itemsDay[0].timestamp )
                     {
                         selectDate = itemsDay[0].timestamp;
                     }

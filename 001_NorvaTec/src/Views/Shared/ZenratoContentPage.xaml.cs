@@ -32,7 +32,7 @@ public partial class ZenratoContentPage : ContentPage
         return false;
     }
 
-    public void ShowAppointmentDetailsModal(string appointmentId, bool isUpcomingAppointment)
+    public virtual void ShowAppointmentDetailsModal(string appointmentId, bool isUpcomingAppointment)
     {
         // Use PageFactory to create the AppointmentDetailsPage
         activeAppointmentDetailsPage = PageFactory.CreateAppointmentDetailsPage(
