@@ -1,4 +1,6 @@
 using Device;
+using Microsoft.Maui;
+using NorvaTec.Classes.UI;
 using NorvaTec.Server;
 
 namespace NorvaTec.Tests;
@@ -17,6 +19,7 @@ public abstract class AppTest : IAsyncLifetime
     {
         this.Server = await HospitalServer.StartAsync(0);
         await this.Phone.LaunchAsync(this.Server.Url, this.Server.Url + "/news/rss.xml", this.dataDirectory);
+        await this.SideMenuBuilt();
     }
 
     public async Task DisposeAsync()
@@ -25,4 +28,12 @@ public abstract class AppTest : IAsyncLifetime
     }
 
     protected Task<string> Screen() => this.Phone.ScreenAsync();
+
+    /// <summary>Waits until the page shown has built its side menu, which it does 600 ms after it shows.</summary>
+    protected async Task SideMenuBuilt()
+    {
+        var menu = SideMenuComponent.instancia;
+        for (int i = 0; i < 100 && !await AndroidScreen.UiThread.Run(() => Task.FromResult(menu.CurrentPage == AndroidScreen.CurrentPage && menu.loadedScrollView)); i++)
+            await Task.Delay(100);
+    }
 }

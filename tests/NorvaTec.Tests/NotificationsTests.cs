@@ -32,7 +32,7 @@ public class NotificationsTests : AppTest
     /// <summary>Opens a section from the side menu, which a page builds 600 ms after it shows.</summary>
     async Task Open(string section)
     {
-        await Task.Delay(700);
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         await this.Phone.TapAsync(section);
     }

@@ -34,7 +34,7 @@ public class PatientsTests : AppTest
     /// <summary>Opens the side menu (a page builds it 600 ms after it shows) and returns it.</summary>
     async Task<string> Menu(string button = "Menú")
     {
-        await Task.Delay(700);
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync(button);
         return await this.WaitFor("[Canviar d'usuari]");
     }

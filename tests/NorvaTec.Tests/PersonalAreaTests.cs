@@ -33,7 +33,7 @@ public class PersonalAreaTests : AppTest
     /// <summary>Opens a side-menu entry; a page builds its menu 600 ms after it shows.</summary>
     async Task Open(string section)
     {
-        await Task.Delay(700);
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         await this.Phone.TapAsync(section);
     }
@@ -66,6 +66,7 @@ public class PersonalAreaTests : AppTest
     {
         await this.Phone.LaunchAsync(this.Server.Url, this.Server.Url + "/news/rss.xml", Path.GetDirectoryName(FileSystem.AppDataDirectory));
         await this.WaitFor("== Inici ==");
+        await this.SideMenuBuilt();
     }
 
     async Task TapPin(string pin)
@@ -107,7 +108,7 @@ public class PersonalAreaTests : AppTest
         Assert.StartsWith("== Àrea personal ==", await this.WaitFor("[Pacient ingressat]"));
         Assert.Equal(("1111", "false"), (this.Storage.GetValue("pin"), this.Storage.GetValue("locked")));
 
-        await Task.Delay(700);
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         string menu = await this.Screen();
         Assert.Contains("Maria Puig Soler", menu);
@@ -145,7 +146,7 @@ public class PersonalAreaTests : AppTest
         foreach (string key in new[] { "pin", "jwt", "uid", "main_patient", "username", "active_patient_is_hospitalized" })
             Assert.False(this.Storage.HasKey(key), key);
 
-        await Task.Delay(700);
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         string menu = await this.Screen();
         Assert.DoesNotContain("Maria Puig Soler", menu);

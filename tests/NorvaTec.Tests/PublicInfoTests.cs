@@ -214,7 +214,8 @@ public class PublicInfoTests : AppTest
         await this.Phone.BackAsync();
         await this.Phone.BackAsync();
         await this.Phone.TapAsync("Notícies");
-        await Task.Delay(1000);
+        for (int i = 0; i < 50 && !this.Phone.Log.Any(l => l.Contains("No s'han pogut carregar les notícies")); i++)
+            await Task.Delay(200);
         Assert.DoesNotContain("[loading]", await this.Screen());
         Assert.Contains(this.Phone.Log, l => l.Contains("No s'han pogut carregar les notícies"));
     }

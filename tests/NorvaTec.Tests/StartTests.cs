@@ -8,6 +8,7 @@ public class StartTests : AppTest
         Assert.StartsWith("== Inici ==", await this.Screen());
         Assert.DoesNotContain("[Enquestes]", await this.Screen());
 
+        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         string menu = await this.Screen();
         Assert.Contains("[Àrea personal]", menu);
