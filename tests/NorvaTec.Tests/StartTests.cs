@@ -8,7 +8,6 @@ public class StartTests : AppTest
         Assert.StartsWith("== Inici ==", await this.Screen());
         Assert.DoesNotContain("[Enquestes]", await this.Screen());
 
-        await this.SideMenuBuilt();
         await this.Phone.TapAsync("Menú");
         string menu = await this.Screen();
         Assert.Contains("[Àrea personal]", menu);
