@@ -128,11 +128,11 @@ public class NotificationsTests : AppTest
         Assert.Equal("3", ((App)Application.Current).ApplicationIconBadgeNumber);
 
         await this.Open("Contacte");
-        Assert.Contains("[toolbar] ShowNotifications (3)", await this.WaitFor("(3)"));
-        await this.Phone.TapAsync("ShowNotifications");
+        Assert.Contains("[toolbar] Notificacions (3) | Menú", await this.WaitFor("(3)"));
+        await this.Phone.TapAsync("Notificacions");
         await this.Phone.TapAsync("Sala d'espera");
         await this.Phone.BackAsync();
-        Assert.Contains("ShowNotifications (2)", await this.WaitFor("(2)"));
+        Assert.Contains("Notificacions (2)", await this.WaitFor("(2)"));
         Assert.Equal("2", ((App)Application.Current).ApplicationIconBadgeNumber);
     }
 

@@ -240,6 +240,7 @@ public class PatientsTests : AppTest
         Assert.Equal("Molt bona atenció", (string)opinion["Message"]);
         await this.Phone.TapAsync("TANCAR");
         await this.WaitFor("[Usuaris]");
+        await this.Menu();
 
         await this.Phone.TapAsync("Zenrato escolta");
         await this.Phone.TapAsync("Vull presentar una reclamació");

@@ -85,6 +85,11 @@ public class SideMenuComponent
     /// </summary>
     public void InitWithLayout(AbsoluteLayout layout)
     {
+        // A page popped before its delayed build ran is no longer the current page: the current
+        // page's panel does not go into its layout.
+        if (!CurrentPage.GetVisualTreeDescendants().Contains(layout))
+            return;
+
         Container = layout;
         Dialog = UserDialogs.Instance;
 
