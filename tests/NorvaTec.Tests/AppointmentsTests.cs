@@ -69,6 +69,14 @@ public class AppointmentsTests : AppTest
         await this.Phone.TapAsync("PROPERES CITES");
         Assert.Contains("Consulta d'urologia", await this.WaitFor("Consulta d'urologia"));
         Assert.Equal("p2", this.Server.State.Devices[App.deviceId].ActivePatientId);
+
+        // A status this app does not know: the list says it cannot be loaded.
+        this.Server.State.Appointments.Single(a => a.Id == "a201").Status = "RESCHEDULED";
+        this.Phone.Answers.Enqueue("Jordi Puig Ferrer");
+        await this.Phone.TapAsync("Canviar usuari actiu");
+        for (int i = 0; i < 50 && !this.Phone.Log.Any(l => l.Contains("No s'han pogut carregar les properes cites")); i++)
+            await Task.Delay(100);
+        Assert.Contains(this.Phone.Log, l => l.Contains("No s'han pogut carregar les properes cites"));
     }
 
     [Fact]
@@ -86,6 +94,15 @@ public class AppointmentsTests : AppTest
         await this.Phone.TapAsync("JUSTIFICANT DE LA CITA");
         Assert.Equal(new[] { this.Server.Url + "/appointment/document/doc-2", this.Server.Url + "/appointment/justification/just-1" },
             this.Phone.Log.Where(l => l.StartsWith("[browser]")).Select(l => l.Substring(10)));
+
+        // An appointment that comes with no document list shows without documents.
+        this.Server.State.Appointments.Single(a => a.Id == "a101").Documents = null;
+        await this.Phone.TapAsync("Tancar");
+        await this.Phone.TapAsync("PROPERES CITES");
+        await this.WaitFor("Torn: A001");
+        await this.Phone.TapAsync("DETALLS");
+        Assert.Contains("Consulta de cardiologia|" + Day(0) + "|09:00", await this.WaitFor("[SOL·LICITAR CANVI DE DATA]"));
+        Assert.Contains("[SOL·LICITAR CANVI DE DATA]", await this.Screen());
     }
 
     [Fact]
@@ -151,6 +168,13 @@ public class AppointmentsTests : AppTest
         string results = await this.WaitFor("Torn: A001");
         Assert.Contains("Maria Puig Soler", results);
         Assert.Contains("Extracció de sang", results);
+
+        // A ticket that the queue system holds not valid counts as not confirmed here too.
+        this.Server.State.Appointments.Single(a => a.Id == "a101").Ticket.IsValid = false;
+        this.Phone.Answers.Enqueue("Maria Puig Soler");
+        await this.Phone.TapAsync("Canviar usuari actiu");
+        Assert.Contains("[Canviar usuari actiu]|Cites pendents de confirmar|Cita confirmada|Consulta de cardiologia",
+            await this.WaitFor("[Canviar usuari actiu]|Cites pendents de confirmar"));
     }
 
     [Fact]

@@ -113,6 +113,11 @@ public class NotificationsTests : AppTest
         await this.Phone.TapAsync("Guia de l'autocontrol");
         Assert.Contains("guia.pdf]", await this.WaitFor("[web"));
         Assert.False(this.Server.State.Notifications.Single(n => n.Id == "n5").IsUnread);
+        // Once the web view is closed, the group opened under it still opens its contents.
+        await this.Phone.TapAsync("Tancar");
+        await this.Phone.TapAsync("Documents");
+        await this.Phone.TapAsync("Guia de l'autocontrol");
+        Assert.Contains("guia.pdf]", await this.WaitFor("[web"));
         await this.Phone.BackAsync();
         await this.Phone.BackAsync();
         await this.Phone.TapAsync("Jornada");

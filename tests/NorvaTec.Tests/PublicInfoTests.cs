@@ -82,6 +82,15 @@ public class PublicInfoTests : AppTest
             "[browser] https://www.hospital-news.example/transport",
             "[browser] https://www.hospital-news.example/wifi"
         }, this.Phone.Log.Where(l => l.StartsWith("[browser]")));
+
+        // A link kept without its scheme: the app says it cannot open it.
+        this.Server.State.Files["centers.json"]["hgn"]["Info"][2]["Link"] = "www.hospital-news.example/transport";
+        await this.Phone.LaunchAsync(this.Server.Url, null, Path.Combine(Path.GetTempPath(), "norvatec-tests", Guid.NewGuid().ToString("N")));
+        await this.StoresFetched();
+        await this.Phone.TapAsync("Centres");
+        await this.Phone.TapAsync("Hospital General Norvatec");
+        await this.Phone.TapAsync("Horaris");
+        Assert.Contains("No s'ha pogut obrir l'enllaç", this.Phone.Log.Last());
     }
 
     [Fact]
@@ -102,14 +111,23 @@ public class PublicInfoTests : AppTest
         await this.Phone.TapAsync("Documents");
         Assert.Contains("Guia de l'autocontrol", await this.Screen());
         await this.Phone.TapAsync("Guia de l'autocontrol");
-        Assert.Contains("[web https://drive.google.com/viewerng/viewer?embedded=true&url=https://www.hospital-news.example/grups/diabetis/guia.pdf]", await this.Screen());
+        Assert.Contains($"[web {Guide}]", await this.Screen());
 
         await this.Phone.TapAsync("Tancar");
         await this.Phone.TapAsync("Documents");
         string closed = await this.Screen();
         Assert.Contains("Vídeos", closed);
         Assert.DoesNotContain("Guia de l'autocontrol", closed);
+
+        // A content still opens after the notification centre was opened over the group.
+        await this.Phone.TapAsync("Notificacions");
+        await this.Phone.BackAsync();
+        await this.Phone.TapAsync("Documents");
+        await this.Phone.TapAsync("Guia de l'autocontrol");
+        Assert.Contains($"[web {Guide}]", await this.Screen());
     }
+
+    const string Guide = "https://drive.google.com/viewerng/viewer?embedded=true&url=https%3A%2F%2Fwww.hospital-news.example%2Fgrups%2Fdiabetis%2Fguia.pdf";
 
     [Fact]
     public async Task AGroupsBellSubscribesAfterTheConfirmationAndTheSettingsAgree()
@@ -177,6 +195,30 @@ public class PublicInfoTests : AppTest
         });
         string opened = await this.ScreenWith("La unitat atendrà més de 600 pacients l'any.");
         Assert.Contains("Nova unitat de cardiologia", opened);
+
+        // An article gone from the site, from the list and from a notification: the loading ends.
+        await this.Phone.BackAsync();
+        await this.Phone.TapAsync("Notícies");
+        await this.ScreenWith("Jornada de portes obertes");
+        this.Server.State.News.RemoveAll(n => n.Slug == "jornada-portes-obertes");
+        await this.Phone.TapAsync("Jornada de portes obertes");
+        await this.LoadingEnded();
+        await this.Phone.BackAsync();
+        await this.Phone.BackAsync();
+        await this.Phone.TapPushAsync(new FCMNotification
+        {
+            Title = "Notícia",
+            Body = "Retirada.",
+            Data = { ["type"] = "NEWS", ["idNews"] = this.Server.Url + "/news/jornada-portes-obertes" }
+        });
+        await this.LoadingEnded();
+    }
+
+    async Task LoadingEnded()
+    {
+        for (int i = 0; i < 50 && (await this.Screen()).Contains("[loading]"); i++)
+            await Task.Delay(200);
+        Assert.DoesNotContain("[loading]", await this.Screen());
     }
 
     [Fact]
@@ -235,7 +277,7 @@ public class PublicInfoTests : AppTest
     [Fact]
     public void ContentLinksOpenPdfsInTheViewerAndOthersTrimmed()
     {
-        Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=https://x.example/GUIA.PDF",
+        Assert.Equal("https://drive.google.com/viewerng/viewer?embedded=true&url=https%3A%2F%2Fx.example%2FGUIA.PDF",
             new ContentExtended(new Content { Link = "https://x.example/GUIA.PDF" }).ParsedLink());
         Assert.Equal("https://x.example/video", new ContentExtended(new Content { Link = " https://x.example/video " }).ParsedLink());
     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using NorvaTec.Classes.Utils;
 using NorvaTec.Models;
@@ -209,6 +210,18 @@ public class ServiceTests : ServerTest
         Assert.Equal(news[0].Id + "/@@images/image", news[0].Image);
         Assert.Equal("Comença la campanya de vacunació", (await reader.LoadNewsWithURL(news[1].Id)).Title);
         Assert.StartsWith("La campanya de vacunació contra la grip", await reader.GetNewsContentWithURL(news[1].Id));
+
+        // A phone set to Thai, whose month names and calendar are not English, reads the feed too.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+        try
+        {
+            Assert.Equal(news.Select(n => n.Title), (await reader.GetNews()).News.Select(n => n.Title));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     static T Read<T>(string json)

@@ -119,9 +119,10 @@ namespace NorvaTec.Services
             // The guid, not the link element, becomes News.Id, and that is the value
             // LoadNewsWithURL compares against.
             Link = element.Element("guid").Value;
-            // The date is parsed with the device's current culture and stored day-first as text.
-            // An unparseable pubDate throws and aborts the whole feed load.
-            DateTime pubDate = DateTime.Parse(element.Element("pubDate").Value);
+            // RSS dates have English day and month names, so they are parsed with the invariant
+            // culture whatever the device's, and stored day-first as text. An unparseable pubDate
+            // throws and aborts the whole feed load.
+            DateTime pubDate = DateTime.Parse(element.Element("pubDate").Value, System.Globalization.CultureInfo.InvariantCulture);
             PubDate = pubDate.ToString("dd/MM/yyyy");
 
             // The thumbnail is derived from the guid. For example, ".../article" becomes

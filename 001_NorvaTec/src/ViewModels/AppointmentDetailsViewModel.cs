@@ -109,7 +109,15 @@ namespace NorvaTec.ViewModels
         {
             await MainThread.InvokeOnMainThreadAsync(() => { Dialog.ShowLoading("Carregant", null); });
             
-            var response = await this.LoadAppointmentDetails(this.AppointmentId);
+            AppointmentResponse response = null;
+            try
+            {
+                response = await this.LoadAppointmentDetails(this.AppointmentId);
+            }
+            catch (Exception)
+            {
+                // A load that throws fails below as one with no answer.
+            }
             if (response == null || !response.Valid)
             {
                 this.AppointmentLoaded = false;
@@ -133,9 +141,8 @@ namespace NorvaTec.ViewModels
                 this.IdJustificationFile = this.appointment.IdJustificationFile;
                 this.HasJustificationDocument = !string.IsNullOrEmpty(this.appointment.IdJustificationFile);
 
-                // Documents must be non-null here; an empty list leaves HasAttachedContent false
-                // and skips the sort.
-                this.HasAttachedContent = this.appointment.Documents.Count > 0;
+                // A missing or empty list leaves HasAttachedContent false and skips the sort.
+                this.HasAttachedContent = this.appointment.Documents?.Count > 0;
                 if (this.HasAttachedContent) { this.appointment.Documents.Sort(new AppointmentAttachedDocumentComparer()); }
 
                 await MainThread.InvokeOnMainThreadAsync(() =>
@@ -209,10 +216,9 @@ namespace NorvaTec.ViewModels
             {
                 var secureStorage = this.secureStorageService;
                 string? active_patient_json = secureStorage.GetValue("active_patient");
-                // Assumes a stored active patient exists; a missing or unreadable value makes this
-                // throw.
-                Patient? active_patient = JsonSerializer.Deserialize<Patient>(active_patient_json!, JsonDefaults.CaseInsensitive);
-                string active_patient_id = active_patient!.Id;
+                // With no stored active patient, the appointment's patient becomes the active one.
+                Patient? active_patient = active_patient_json == null ? null : JsonSerializer.Deserialize<Patient>(active_patient_json, JsonDefaults.CaseInsensitive);
+                string active_patient_id = active_patient?.Id;
 
                 if (active_patient_id != appointment_patient_id)
                 {

@@ -1,4 +1,5 @@
 using System.Windows.Input;
+using Acr.UserDialogs;
 
 using NorvaTec.Models;
 using NorvaTec.Views;
@@ -200,9 +201,17 @@ namespace NorvaTec.ViewModels
 
             OpenLink = new Command(async () =>
             {
-                // Unlike the service and project links, a malformed Link here throws from the Uri
-                // constructor with no catch around it.
-                await Browser.Default.OpenAsync(new System.Uri(Link));
+                try
+                {
+                    // As with the service and project links, a null or malformed Link throws here
+                    // and is turned into the alert below.
+                    await Browser.Default.OpenAsync(new System.Uri(Link));
+                }
+                catch (Exception)
+                {
+                    AlertConfig.DefaultOkText = "Continuar";
+                    UserDialogs.Instance.AlertAsync("No s'ha pogut obrir l'enllaç. Disculpeu les molèsties.");
+                }
             });
         }
 

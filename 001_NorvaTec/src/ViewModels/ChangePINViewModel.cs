@@ -64,7 +64,7 @@ namespace NorvaTec.ViewModels
                 errorMessage = "El PIN ha de tenir 4 dígits numèrics";
 
             }
-            else if (!int.TryParse(PIN, out _))
+            else if (!PIN.All(char.IsAsciiDigit))
             {
                 errorMessage = "El PIN ha de sér un valor numèric";
             }
@@ -79,9 +79,8 @@ namespace NorvaTec.ViewModels
 
             if (!isValid)
             {
-                // This changes the default OK text for all later confirm dialogs, not just this
-                // one.
-                Acr.UserDialogs.ConfirmConfig.DefaultOkText = "D'acord";
+                // This changes the default OK text for all later alerts, not just this one.
+                Acr.UserDialogs.AlertConfig.DefaultOkText = "D'acord";
                 await Dialog.AlertAsync(errorMessage, "Error");
             }
             else

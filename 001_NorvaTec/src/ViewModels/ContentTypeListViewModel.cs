@@ -31,10 +31,11 @@ namespace NorvaTec.ViewModels
         public string ParsedLink()
         {
             // On Android, PDF links open through an embedded online viewer, with the link passed
-            // untrimmed. Other links are trimmed. Throws if Link is null.
+            // untrimmed and escaped as its url parameter. Other links are trimmed. Throws if Link
+            // is null.
             if (Link.ToLower().EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && DeviceInfo.Platform == DevicePlatform.Android)
             {
-                return $"https://drive.google.com/viewerng/viewer?embedded=true&url={Link}";
+                return $"https://drive.google.com/viewerng/viewer?embedded=true&url={Uri.EscapeDataString(Link)}";
             }
 
             return Link.Trim();

@@ -19,12 +19,19 @@ namespace NorvaTec.ViewModels
             News = _news;
 
             // Loading runs on a background task so the constructor returns at once; Paragraphs
-            // stays empty until the content arrives and raises a change notification.
+            // stays empty until the content arrives and raises a change notification. The loading
+            // dialog is hidden even when the content cannot be fetched.
             t = Task.Run(async () =>
             {
                 Dialog.ShowLoading("Carregant", null);
-                Paragraphs = await loadNewsParagraphs();
-                Dialog.HideLoading();
+                try
+                {
+                    Paragraphs = await loadNewsParagraphs();
+                }
+                finally
+                {
+                    Dialog.HideLoading();
+                }
             });
         }
 
@@ -39,8 +46,14 @@ namespace NorvaTec.ViewModels
             Task.Run(async () =>
             {
                 Dialog.ShowLoading("Carregant", null);
-                await LoadNewsWithUrl(url);
-                Dialog.HideLoading();
+                try
+                {
+                    await LoadNewsWithUrl(url);
+                }
+                finally
+                {
+                    Dialog.HideLoading();
+                }
             });
         }
 

@@ -88,9 +88,9 @@ namespace NorvaTec.ViewModels
                     return;
                 }
 
-                // Here an appointment counts as confirmed when it has any ticket, without checking
-                // Ticket.IsValid as the other appointments screen does.
-                var data = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket != null);
+                // As on the other appointments screen, an appointment counts as confirmed only
+                // when it has a valid ticket.
+                var data = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket != null && x.Ticket.IsValid);
 
                 ConfirmedAppointments.Clear();
                 foreach (var appointment in data)
@@ -103,7 +103,7 @@ namespace NorvaTec.ViewModels
                 // Each group's visibility flag depends only on whether that group is empty.
                 ShowConfirmedAppointments = data.Count > 0;
 
-                var notConfirmedData = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket == null);
+                var notConfirmedData = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket == null || !x.Ticket.IsValid);
                 NotConfirmedAppointments.Clear();
 
                 foreach (var appointment in notConfirmedData)

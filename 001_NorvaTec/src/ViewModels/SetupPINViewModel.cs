@@ -52,17 +52,16 @@ namespace NorvaTec.ViewModels
         {
             var ErrorMsg = "";
             var isValid = false;
-            // The checks run in order and only the first failing one is reported. A length of 4
-            // with TryParse still accepts forms like "-123" or "+123".
+            // The checks run in order and only the first failing one is reported.
             if (PIN.Length != 4) ErrorMsg = "El PIN ha de tenir 4 dígits numèrics";
-            else if (!Int32.TryParse(PIN, out int _)) ErrorMsg = "El PIN ha de sér un valor numèric";
+            else if (!PIN.All(char.IsAsciiDigit)) ErrorMsg = "El PIN ha de sér un valor numèric";
             else if (PIN != RepeatedPIN) ErrorMsg = "Els valors introduïts han de sér iguals";
             else isValid = true;
             if (isValid == false)
             {
                 // A short delay before the alert lets the UI settle first.
                 await Task.Delay(50);
-                ConfirmConfig.DefaultOkText = "D'acord";
+                AlertConfig.DefaultOkText = "D'acord";
                 await Dialog.AlertAsync(ErrorMsg, "Error");
             }
             else

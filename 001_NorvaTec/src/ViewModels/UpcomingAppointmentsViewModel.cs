@@ -110,11 +110,12 @@ namespace NorvaTec.ViewModels
         }
 
         /// <summary>
-        /// Every failure is swallowed, so after an exception the view keeps whatever state
-        /// CleanData left: an empty, hidden content container.
+        /// Every failure, a missing or invalid answer or an exception, shows the error alert over
+        /// what CleanData left: an empty, hidden content container.
         /// </summary>
         public async Task ExecuteLoadAppointmentsCommand()
         {
+            string errorMessage = "No s'han pogut carregar les properes cites, provi-ho més tard.";
             try
             {
                 Console.WriteLine("Inici clean data PRE GET HTTP Upcoming Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
@@ -124,7 +125,6 @@ namespace NorvaTec.ViewModels
                 Console.WriteLine("Inici GET HTTP Upcoming Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
                 AppointmentsResponse response = await getUpcomingAppointments();
                 Console.WriteLine("Fi GET HTTP Upcoming Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
-                string errorMessage = "No s'han pogut carregar les properes cites, provi-ho més tard.";
                 if (response == null)
                 {
                     await MainThread.InvokeOnMainThreadAsync(() => { Dialog.Alert(errorMessage); });
@@ -188,6 +188,7 @@ namespace NorvaTec.ViewModels
             }
             catch (Exception)
             {
+                await MainThread.InvokeOnMainThreadAsync(() => { Dialog.Alert(errorMessage); });
             }
         }
 

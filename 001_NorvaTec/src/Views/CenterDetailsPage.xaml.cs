@@ -91,9 +91,11 @@ public partial class CenterDetailsPage
         });
 
         carouselView = _carouselView;
+        View carouselContainer = carouselView;
 
         // With zero or one image no indicator is attached; with two or more the indicator is
-        // linked, but the carousel itself is what goes into the scroll layout below.
+        // linked, and the stack holding the carousel and its indicator goes into the scroll
+        // layout below.
         if (enabledImagePaths.Count > 1)
         {
             IndicatorView indicatorView = new IndicatorView
@@ -108,6 +110,7 @@ public partial class CenterDetailsPage
             VerticalStackLayout stack = new VerticalStackLayout();
             stack.Children.Add(carouselView);
             stack.Children.Add(indicatorView);
+            carouselContainer = stack;
         }
         #endregion
 
@@ -160,7 +163,7 @@ public partial class CenterDetailsPage
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill
         };
-        scrollLayoutContainer.Children.Add(carouselView);
+        scrollLayoutContainer.Children.Add(carouselContainer);
         scrollLayoutContainer.Children.Add(scrollTabButtonGroupContainer);
         scrollLayoutContainer.Children.Add(activeContentView);
         ContentContainer.Content = scrollLayoutContainer;

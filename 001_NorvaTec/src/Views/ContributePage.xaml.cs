@@ -155,9 +155,8 @@ public partial class ContributePage : ZenratoContentPage
             HorizontalOptions = LayoutOptions.Fill,
             VerticalOptions = LayoutOptions.Fill
         };
-        // The indicator view is added to carouselContainer, but only the carousel itself is placed
-        // in the scroll layout.
-        scrollLayoutContainer.Children.Add(carouselView);
+        // The carousel goes into the scroll layout inside carouselContainer, with its indicator.
+        scrollLayoutContainer.Children.Add(carouselContainer);
         scrollLayoutContainer.Children.Add(scrollTabButtonGroupContainer);
         scrollLayoutContainer.Children.Add(activeContentView);
 

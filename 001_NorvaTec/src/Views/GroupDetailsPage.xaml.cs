@@ -109,7 +109,8 @@ namespace NorvaTec.Views
                 })
             };
             // Dots are only needed with two or more images; with none or one there is nothing to
-            // page through.
+            // page through, and the carousel alone goes into the scroll layout.
+            View carouselContainer = carouselView;
             if (imageSources.Count > 1)
             {
                 IndicatorView indicatorView = new IndicatorView
@@ -122,6 +123,7 @@ namespace NorvaTec.Views
                 VerticalStackLayout indicatorLayout = new VerticalStackLayout();
                 indicatorLayout.Children.Add(carouselView);
                 indicatorLayout.Children.Add(indicatorView);
+                carouselContainer = indicatorLayout;
             }
 
 
@@ -190,7 +192,7 @@ namespace NorvaTec.Views
                 HorizontalOptions = LayoutOptions.Fill,
                 VerticalOptions = LayoutOptions.Fill
             };
-            scrollLayoutContainer.Children.Add(carouselView);
+            scrollLayoutContainer.Children.Add(carouselContainer);
             scrollLayoutContainer.Children.Add(scrollTabButtonGroupContainer);
             scrollLayoutContainer.Children.Add(contentsView);
             ContentContainer.Content = scrollLayoutContainer;

@@ -34,11 +34,11 @@ namespace NorvaTec.Classes.UI
 
         /// <summary>
         /// Copies the bound list into the field before rendering, because RenderDocuments reads
-        /// Documents rather than the bindable value.
+        /// Documents rather than the bindable value; a null list renders as an empty one.
         /// </summary>
         private static void DocumentsChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            ((AppointmentDocumentsComponent)bindable).Documents = (List<AppointmentAttachedDocument>)newValue;
+            ((AppointmentDocumentsComponent)bindable).Documents = (List<AppointmentAttachedDocument>)newValue ?? new List<AppointmentAttachedDocument>();
             ((AppointmentDocumentsComponent)bindable).RenderDocuments();
         }
 
@@ -65,8 +65,6 @@ namespace NorvaTec.Classes.UI
             };
 
 
-            // A null Documents value throws here, so bindings must supply an empty list rather
-            // than null.
             foreach (var doc in Documents)
             {
 

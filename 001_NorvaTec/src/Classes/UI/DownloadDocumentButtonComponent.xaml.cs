@@ -60,7 +60,7 @@ namespace NorvaTec.Classes.UI
                 propertyChanged: ButtonValueChanged);
 
         public static readonly BindableProperty OnButtonClickedProperty =
-            BindableProperty.Create("OnButtonClicked", typeof(EventHandler), typeof(DownloadDocumentButtonComponent),
+            BindableProperty.Create("OnButtonClicked", typeof(EventHandler<MultiLineButtonEventArgs>), typeof(DownloadDocumentButtonComponent),
                 propertyChanged: OnButtonClickedValueChanged);
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace NorvaTec.Classes.UI
         }
 
         /// <summary>
-        /// The bound value must be an EventHandler of MultiLineButtonEventArgs or this cast throws;
+        /// The property only takes an EventHandler of MultiLineButtonEventArgs, so the cast holds;
         /// the assignment replaces every handler already attached.
         /// </summary>
         private static void OnButtonClickedValueChanged(BindableObject bindable, object oldValue, object newValue)

@@ -104,13 +104,13 @@ namespace NorvaTec.Classes.UI
                 return;
             }
 
-            // The clip ellipse is centred at (32, 32) with radius 32, a 64-unit circle, while the
-            // image requests 32 by 32.
+            // The clip ellipse is centred at (32, 32) with radius 32, a 64-unit circle over the
+            // 64 by 64 image, the size of the anonymous icon.
             Image stackImage2 = new Image
             {
                 Margin = 0,
-                HeightRequest = 32,
-                WidthRequest = 32,
+                HeightRequest = 64,
+                WidthRequest = 64,
                 Source = ActivePatient.Image,
                 HorizontalOptions = LayoutOptions.Center,
                 VerticalOptions = LayoutOptions.Center,

@@ -176,6 +176,8 @@ public partial class EmergenciesWaitingRoomPage : ZenratoContentPage
         base.OnAppearing();
 
         SideMenu.CurrentPage = this;
+        // Attached again on each appearance, since disappearing detaches it.
+        if (activePatientIndicatorView != null) activePatientIndicatorView.OnChangeActivePatient = OnChangeActivePatient;
 
         Dispatcher.Dispatch(async () =>
         {
@@ -202,6 +204,9 @@ public partial class EmergenciesWaitingRoomPage : ZenratoContentPage
     {
         base.OnDisappearing();
 
+        // Detaches the patient-change handler while the page is hidden; OnAppearing attaches it
+        // again.
+        if (activePatientIndicatorView != null) activePatientIndicatorView.OnChangeActivePatient -= OnChangeActivePatient;
         MessagingCenter.Unsubscribe<NotificationsClientService>(this, "UpdateNotificationsBadge");
 
         // Closes an open menu so the next page does not inherit it showing.

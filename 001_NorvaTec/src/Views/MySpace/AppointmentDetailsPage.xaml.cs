@@ -237,8 +237,7 @@ namespace NorvaTec.Views.MySpace
         }
 
         /// <summary>
-        /// Reloads the data into the existing view model; this needs the background construction to
-        /// have finished.
+        /// Reloads the data into the existing view model.
         /// </summary>
         public void ReloadAppointment()
         {

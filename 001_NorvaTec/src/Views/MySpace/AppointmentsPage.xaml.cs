@@ -58,33 +58,38 @@ namespace NorvaTec.Views.MySpace
             // change inside it must therefore be marshalled back through MainThread.
             _ = Task.Run(async () =>
             {
-                // Controls and tabs are built only on the first appearance; later appearances
-                // reuse them and only rerun InitializePageLifecycle, which reloads upcoming
-                // appointments.
-                if (!pageInitialized)
+                try
                 {
-                    Console.WriteLine("Inici procés pintar pàgina Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
+                    // Controls and tabs are built only on the first appearance; later appearances
+                    // reuse them and only rerun InitializePageLifecycle, which reloads upcoming
+                    // appointments.
+                    if (!pageInitialized)
+                    {
+                        Console.WriteLine("Inici procés pintar pàgina Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
 
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            UserDialogs.Instance.ShowLoading("Carregant");
+                        });
+
+                        await InitializePageConfiguration();
+                        await InitializeUIComponents();
+                        // The flag is set only after both steps complete, so an exception before
+                        // this point leaves the page to be rebuilt on the next appearance.
+                        pageInitialized = true;
+                    }
+
+                    await InitializePageLifecycle();
+                }
+                finally
+                {
+                    // The loading dialog is hidden in finally, so an exception above, which
+                    // nothing observes in this fire-and-forget task, does not leave it showing.
                     MainThread.BeginInvokeOnMainThread(() =>
                     {
-                        UserDialogs.Instance.ShowLoading("Carregant");
+                        UserDialogs.Instance.HideLoading();
                     });
-
-                    await InitializePageConfiguration();
-                    await InitializeUIComponents();
-                    // The flag is set only after both steps complete, so an exception before this
-                    // point leaves the page to be rebuilt on the next appearance.
-                    pageInitialized = true;
                 }
-
-                await InitializePageLifecycle();
-
-                // The loading dialog is hidden only on the success path; an exception above leaves
-                // it showing, since the task is fire-and-forget and nothing observes it.
-                MainThread.BeginInvokeOnMainThread(() =>
-                {
-                    UserDialogs.Instance.HideLoading();
-                });
                 Console.WriteLine("Fi procés pintar pàgina Appointments " + DateTime.Now.ToString("HH:mm:ss.fff"));
             });
         }
@@ -153,11 +158,11 @@ namespace NorvaTec.Views.MySpace
                 OnChangeActivePatient = OnChangeActivePatient,
             };
 
-            // Only the size is proportional: the indicator sits at absolute x 0 and y 40, fills
+            // Only the width is proportional: the indicator sits at absolute x 0 and y 40, fills
             // the full width and is 44 high, directly under the tab group and matching the
             // ScrollView's 84 top margin (40 + 44).
             AbsoluteLayout.SetLayoutBounds(ActivePatientIndicatorView, new Rect(0.0d, 40.0d, 1.0d, 44.0d));
-            AbsoluteLayout.SetLayoutFlags(ActivePatientIndicatorView, AbsoluteLayoutFlags.SizeProportional);
+            AbsoluteLayout.SetLayoutFlags(ActivePatientIndicatorView, AbsoluteLayoutFlags.WidthProportional);
 
             activeContentView = new ContentView
             {
@@ -395,14 +400,19 @@ namespace NorvaTec.Views.MySpace
 
                 _ = Task.Run(async () =>
                 {
-                    // Reloading with true refreshes the upcoming list after an accept, reschedule
-                    // or cancel changed it.
-                    await upcomingAppointmentsView.LoadAppointments(true);
-
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    try
                     {
-                        UserDialogs.Instance.HideLoading();
-                    });
+                        // Reloading with true refreshes the upcoming list after an accept,
+                        // reschedule or cancel changed it.
+                        await upcomingAppointmentsView.LoadAppointments(true);
+                    }
+                    finally
+                    {
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            UserDialogs.Instance.HideLoading();
+                        });
+                    }
                 });
             }
         }
@@ -426,31 +436,37 @@ namespace NorvaTec.Views.MySpace
             if(this.Navigation.NavigationStack.Count > 0)
             {
                 UserDialogs.Instance.ShowLoading("Carregant");
-                PatientId = ((ChangeActivePatientEventArgs)args).PatientId;
-
-                // Both views are cleared and retargeted even when they are not reloaded, so stale
-                // data from the previous patient is not shown.
-                archivedAppointmentsView.CleanData();
-                archivedAppointmentsView.PatientId = PatientId;
-                
-                upcomingAppointmentsView.CleanData();
-                upcomingAppointmentsView.PatientId = PatientId;
-
-                ContentContainer.ScrollToAsync(0, 0, true);
-
-                if (((ChangeActivePatientEventArgs)args).NeedReloadData)
+                try
                 {
-                    await upcomingAppointmentsView.LoadAppointments(true);
+                    PatientId = ((ChangeActivePatientEventArgs)args).PatientId;
 
-                    // The archived list is reloaded only if it was already loaded once; otherwise
-                    // its first tab selection fetches it for the new patient.
-                    if (archivedAppointmentsLoaded)
+                    // Both views are cleared and retargeted even when they are not reloaded, so
+                    // stale data from the previous patient is not shown.
+                    archivedAppointmentsView.CleanData();
+                    archivedAppointmentsView.PatientId = PatientId;
+                    
+                    upcomingAppointmentsView.CleanData();
+                    upcomingAppointmentsView.PatientId = PatientId;
+
+                    ContentContainer.ScrollToAsync(0, 0, true);
+
+                    if (((ChangeActivePatientEventArgs)args).NeedReloadData)
                     {
-                        await archivedAppointmentsView.LoadAppointments(true);
+                        await upcomingAppointmentsView.LoadAppointments(true);
 
+                        // The archived list is reloaded only if it was already loaded once;
+                        // otherwise its first tab selection fetches it for the new patient.
+                        if (archivedAppointmentsLoaded)
+                        {
+                            await archivedAppointmentsView.LoadAppointments(true);
+
+                        }
                     }
                 }
-                UserDialogs.Instance.HideLoading();
+                finally
+                {
+                    UserDialogs.Instance.HideLoading();
+                }
             }
            
         }
