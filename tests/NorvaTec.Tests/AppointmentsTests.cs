@@ -101,8 +101,8 @@ public class AppointmentsTests : AppTest
         await this.Phone.TapAsync("PROPERES CITES");
         await this.WaitFor("Torn: A001");
         await this.Phone.TapAsync("DETALLS");
-        Assert.Contains("Consulta de cardiologia|" + Day(0) + "|09:00", await this.WaitFor("[SOL·LICITAR CANVI DE DATA]"));
-        Assert.Contains("[SOL·LICITAR CANVI DE DATA]", await this.Screen());
+        Assert.Contains("Consulta de cardiologia|" + Day(0) + "|09:00|Consultes externes|Dra. Anna Roca|[SOL·LICITAR CANVI DE DATA]",
+            await this.WaitFor("[SOL·LICITAR CANVI DE DATA]"));
     }
 
     [Fact]
