@@ -1,5 +1,6 @@
 // Plain stand-in for MAUI's Android layer: MauiApplication, MauiAppCompatActivity, the AddAndroid
-// lifecycle events, Microsoft.Maui.Resource ids, and Color.ToPlatform(). What the activity does at run time is in MauiAppCompatActivity.
+// lifecycle events, Microsoft.Maui.Resource ids, and Color.ToPlatform().
+// What the activity does at run time (the UI thread, the window, the handlers) is in Platform.cs.
 using System;
 using System.Linq;
 using System.Reflection;

@@ -123,7 +123,7 @@ public class ServiceTests : ServerTest
     [Fact]
     public async Task NotificationsFollowTopicsAndTheUsersList()
     {
-        // NotificationsClientService does not build yet: its requests are sent as it sends them.
+        // The requests are sent as NotificationsClientService sends them (its constructor needs the app's badge service).
         string root = "/notification/device/" + App.deviceId + "/";
         await this.Http.PostContentToURL(root + "updateNotificationsToken", JsonSerializer.Serialize(new UpdateNotificationsTokenRequest { Token = "fcm-1" }));
         await this.Http.PostContentToURL(root + "subscribe", JsonSerializer.Serialize(new SubscribeToTopicRequest { Topic = "news" }));

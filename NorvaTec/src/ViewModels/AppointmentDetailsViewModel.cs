@@ -93,7 +93,7 @@ namespace NorvaTec.ViewModels
         public bool CanConfirmAppointment { get => _canConfirmAppointment; set { SetProperty(ref _canConfirmAppointment, value); } }
 
         /// <summary>
-        /// Links shown under the appointment; no response field fills them yet, so the list is
+        /// Links shown under the appointment; no response field fills them, so the list stays
         /// empty.
         /// </summary>
         public List<AppointmentInfoLink> InfoLinks { get; } = new List<AppointmentInfoLink>();

@@ -1,7 +1,7 @@
 namespace NorvaTec.Classes.UI
 {
     /// <summary>
-    /// The shared half of the shadow effect; its platform half is ShadowEffect (002), joined in
+    /// The shared half of the shadow effect; its platform half is ShadowEffect (NorvaTecClassesUI), joined in
     /// MauiProgram.
     /// </summary>
     public class ViewShadowEffect : RoutingEffect
