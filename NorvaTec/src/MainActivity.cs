@@ -48,15 +48,15 @@ namespace NorvaTec
         {
             // Channel id is the package name plus ".general"; re-creating a channel with the same
             // id leaves the existing one in place.
-            var packageName = PackageName + ".general";
+            var channelId = PackageName + ".general";
 
             var manager = (Android.App.NotificationManager)GetSystemService(NotificationService);
-            var channel = new Android.App.NotificationChannel(packageName, "General", Android.App.NotificationImportance.Default);
+            var channel = new Android.App.NotificationChannel(channelId, "General", Android.App.NotificationImportance.Default);
             manager.CreateNotificationChannel(channel);
 
             // The plugin posts notifications on this channel id, so it must match the channel just
             // registered.
-            FirebaseCloudMessagingImplementation.ChannelId = packageName;
+            FirebaseCloudMessagingImplementation.ChannelId = channelId;
         }
 
         void CreateNotificationChannelIfNeeded()

@@ -112,7 +112,7 @@ public class ServiceTests : ServerTest
         var emergencies = new EmergenciesPatientRestAPIClientService(this.Http);
 
         Assert.Equal(2, (await new PendingRequestsRestAPIClientService(this.Http).GetPendingRequests(null)).PendingRequests.Count);
-        Assert.Equal("Dr. Marc Serra", (await hospitalized.GetHospitzalizedPatientInfo(null)).HospitalizedPatientInfo.DoctorName);
+        Assert.Equal("Dr. Marc Serra", (await hospitalized.GetHospitalizedPatientInfo(null)).HospitalizedPatientInfo.DoctorName);
         Assert.Equal("a105", (await hospitalized.GetHospitalizedPatientAppointments(null)).Appointments.Single().Id);
         Assert.False((await emergencies.GetEmergenciesPatientInfo(null)).Valid);
 

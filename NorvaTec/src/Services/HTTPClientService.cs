@@ -47,7 +47,7 @@ public class HTTPClientService
     /// Signs in: on a valid answer the token and the user id are kept ("jwt", "uid") and sent
     /// with the later calls.
     /// </summary>
-    public async Task<AuthResponse> AthenticateWithCredentialsToURL(string route, AuthRequest authRequest)
+    public async Task<AuthResponse> AuthenticateWithCredentialsToURL(string route, AuthRequest authRequest)
     {
         var content = await PostContentToURL(route, JsonSerializer.Serialize(authRequest));
         if (content == null) return null;

@@ -14,7 +14,7 @@ public class HospitalizedPatientRestAPIClientService
         this.http = _http;
     }
 
-    public async Task<HospitalizedPatientInfoResponse> GetHospitzalizedPatientInfo(string patientId)
+    public async Task<HospitalizedPatientInfoResponse> GetHospitalizedPatientInfo(string patientId)
     {
         // The patientId argument is ignored; the device id identifies the patient.
         var result = await this.http.GetContentFromURL("/hospitalizedPatient/" + HttpUtility.UrlEncode(App.deviceId));

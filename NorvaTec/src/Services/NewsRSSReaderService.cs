@@ -80,7 +80,7 @@ namespace NorvaTec.Services
 
         private async Task<List<News>> LoadRssFeed(string url)
         {
-            List<News> Items = new List<News>();
+            List<News> items = new List<News>();
             HttpClient httpClient = new HttpClient();
             httpClient.DefaultRequestHeaders.Accept.Clear();
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/rss+xml"));
@@ -102,9 +102,9 @@ namespace NorvaTec.Services
                     Id = resultItem.Link,
                     Image = resultItem.Thumbnail,
                 };
-                Items.Add(item);
+                items.Add(item);
             }
-            return Items;
+            return items;
         }
 
 

@@ -510,16 +510,16 @@ namespace NorvaTec.Services
                 // Group tags are rebuilt from scratch, so after restoring they match exactly the
                 // stored topics.
                 Classes.Utils.ServiceHelper.Get<GroupSubscriptionsClientService>().SubscribedGroupTags.Clear();
-                foreach (string topic1 in topics!)
+                foreach (string topic in topics!)
                 {
                     // Unsubscribing then subscribing again makes Firebase register each topic anew
                     // for the current token; neither call is awaited.
-                    CrossFirebaseCloudMessaging.Current.UnsubscribeFromTopicAsync(topic1);
-                    CrossFirebaseCloudMessaging.Current.SubscribeToTopicAsync(topic1);
+                    CrossFirebaseCloudMessaging.Current.UnsubscribeFromTopicAsync(topic);
+                    CrossFirebaseCloudMessaging.Current.SubscribeToTopicAsync(topic);
 
                     // Also, update the local services so the corresponding
                     // markers are displayed right away on UI views (e.g.: group page).
-                    Classes.Utils.ServiceHelper.Get<GroupSubscriptionsClientService>().SubscribedGroupTags.Add(topic1);
+                    Classes.Utils.ServiceHelper.Get<GroupSubscriptionsClientService>().SubscribedGroupTags.Add(topic);
                 }
             }
         }

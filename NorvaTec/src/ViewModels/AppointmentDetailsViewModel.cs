@@ -198,9 +198,9 @@ namespace NorvaTec.ViewModels
         /// </summary>
         public async Task<AppointmentResponse> LoadAppointmentDetails(string appointmentId)
         {
-            PatientsResponse patients_request = await this.GetPatients();
-            if (patients_request == null || !patients_request.Valid) { return null; }
-            List<Patient> patients = patients_request.Patients;
+            PatientsResponse patientsResponse = await this.GetPatients();
+            if (patientsResponse == null || !patientsResponse.Valid) { return null; }
+            List<Patient> patients = patientsResponse.Patients;
 
             List<string> patient_ids = new List<string>();
             foreach(Patient patient in patients) { patient_ids.Add(patient.Id);  }
@@ -224,15 +224,15 @@ namespace NorvaTec.ViewModels
                 {
                     // The server is switched first; local storage and listeners change only when
                     // the server accepts, and any failure aborts the whole load.
-                    var response_2 = await SelectActivePatient(appointment_patient_id);
-                    if (response_2 == null) { return null; }
-                    if (!response_2.Valid) { return null; }
+                    var selectResponse = await SelectActivePatient(appointment_patient_id);
+                    if (selectResponse == null) { return null; }
+                    if (!selectResponse.Valid) { return null; }
 
-                    foreach(var patient_ in patients)
+                    foreach(var patient in patients)
                     {
-                        if (patient_.Id == appointment_patient_id)
+                        if (patient.Id == appointment_patient_id)
                         {
-                            var patient_json = JsonSerializer.Serialize(patient_);
+                            var patient_json = JsonSerializer.Serialize(patient);
                             secureStorage.SetValue("active_patient", patient_json);
 
                             // Dispatched to the UI thread so other screens can react to the new
@@ -243,7 +243,7 @@ namespace NorvaTec.ViewModels
 
                                 Acr.UserDialogs.ConfirmConfig.DefaultOkText = "Continuar";
                                 Acr.UserDialogs.ConfirmConfig.DefaultYes = "Continuar";
-                                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(patient_.Fullname + "\nés ara l'usuari actiu de l'aplicació.");
+                                await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(patient.Fullname + "\nés ara l'usuari actiu de l'aplicació.");
                             });
                         }
                     }

@@ -156,9 +156,9 @@ namespace NorvaTec.ViewModels
                 ShowNoAppointmentsMsg = false;
                 this.ShowContentContainer = false;
 
-                var _response = await this.getArchivedAppointments();
+                var response = await this.getArchivedAppointments();
 
-                if (_response == null || !_response.Valid)
+                if (response == null || !response.Valid)
                 {
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
@@ -176,9 +176,9 @@ namespace NorvaTec.ViewModels
                     GroupedAppointments.Clear();
                 });
 
-                List<string> AppointmentKeys = new List<string>();
+                List<string> dateKeys = new List<string>();
 
-                foreach (Appointment appointment in _response.Appointments)
+                foreach (Appointment appointment in response.Appointments)
                 {
                     // Every loaded appointment is marked as past, whatever the server sent.
                     appointment.IsUpcoming = false;
@@ -195,7 +195,7 @@ namespace NorvaTec.ViewModels
                     string dateKey = appointment.DateString;
                     // Keys keep first-seen order, so groups follow server order; e.g. dates A, B,
                     // A give groups A then B.
-                    if (!AppointmentKeys.Any(item => item == dateKey)) { AppointmentKeys.Add(dateKey); }
+                    if (!dateKeys.Any(item => item == dateKey)) { dateKeys.Add(dateKey); }
                     
                 }
 
@@ -203,14 +203,14 @@ namespace NorvaTec.ViewModels
                 {
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
-                        Appointments = new ObservableCollection<Appointment>(_response.Appointments);
+                        Appointments = new ObservableCollection<Appointment>(response.Appointments);
                     });
                 }
 
-                foreach (string appointmentKey in AppointmentKeys)
+                foreach (string appointmentKey in dateKeys)
                 {
                     List<AppointmentCalendarItemViewModel> appointmentItemViewModelList = new List<AppointmentCalendarItemViewModel>();
-                    foreach (Appointment appointment in _response.Appointments)
+                    foreach (Appointment appointment in response.Appointments)
                     {
                         if (appointmentKey == appointment.DateString)
                         {
@@ -228,7 +228,7 @@ namespace NorvaTec.ViewModels
                 {
                     // An empty result shows the no-appointments message and hides the content;
                     // otherwise content is shown.
-                    if (_response.Appointments.Count == 0)
+                    if (response.Appointments.Count == 0)
                     {
                         this.ShowNoAppointmentsMsg = true;
                         this.ShowContentContainer = false;
@@ -240,7 +240,7 @@ namespace NorvaTec.ViewModels
                 });
 
                 // Update calendar
-                await ViewDelegate.UpdateCalendarViewWithAppointmentsAsync(_response.Appointments);
+                await ViewDelegate.UpdateCalendarViewWithAppointmentsAsync(response.Appointments);
             }
             catch (Exception)
             {

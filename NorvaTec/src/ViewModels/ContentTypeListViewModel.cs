@@ -123,14 +123,14 @@ namespace NorvaTec.ViewModels
         {
             this.ShowContents = !ShowContents;
             IsExpanded = ShowContents;
-            float defaultRowHeight = (float)Contents.Count * 112;
+            float contentsHeight = (float)Contents.Count * 112;
             if (!ShowContents)
             {
-                return -defaultRowHeight;
+                return -contentsHeight;
             }
             else
             {
-                return defaultRowHeight;
+                return contentsHeight;
             }
         }
     }

@@ -22,11 +22,11 @@ namespace NorvaTec.ViewModels
 
             // Loaded once at construction; projects stored later do not appear until a new view
             // model is created.
-            List<Project> prj = projectPersistentDataStore.GetProjects();
+            List<Project> projects = projectPersistentDataStore.GetProjects();
 
             Projects = new ObservableCollection<ProjectItemViewModel>();
 
-            foreach (Project p in prj)
+            foreach (Project p in projects)
             {
                 Projects.Add(new ProjectItemViewModel(p));
             }

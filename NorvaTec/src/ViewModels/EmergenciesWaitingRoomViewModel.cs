@@ -141,14 +141,14 @@ namespace NorvaTec.ViewModels
             Timelines = new List<WaitingRoomTimeline>();
 
             // Commands
-            LoadPatientsCommand = new Command<bool>(async (showLoaded) =>
+            LoadPatientsCommand = new Command<bool>(async (showLoader) =>
             {
-                await ExecuteLoadPatientsCommand(showLoaded);
+                await ExecuteLoadPatientsCommand(showLoader);
             });
 
-            LoadTimelineCommand = new Command<bool>(async (showLoaded) =>
+            LoadTimelineCommand = new Command<bool>(async (showLoader) =>
             {
-                await ExecuteLoadTimelineCommand(showLoaded);
+                await ExecuteLoadTimelineCommand(showLoader);
             });
 
             ReloadDataCommand = new Command(async () =>
@@ -204,23 +204,23 @@ namespace NorvaTec.ViewModels
             };
         }
 
-        private async Task<bool> ExecuteLoadPatientsCommand(bool showLoaded)
+        private async Task<bool> ExecuteLoadPatientsCommand(bool showLoader)
         {
             try
             {
-                if (showLoaded)
+                if (showLoader)
                 {
                     Dialog.ShowLoading("Carregant");
                 }
 
-                var WaitingRoomSubscriptionsResponse = await GetSubscriptions();
+                var subscriptionsResponse = await GetSubscriptions();
                 var loadWaitingRoomsErrorMsg = "No s'ha pogut carregar el llistat d'episodis assistencials, provi-ho més tard.";
 
                 // A null response returns false with no alert, while an invalid one also shows the
                 // error message.
-                if (WaitingRoomSubscriptionsResponse == null)
+                if (subscriptionsResponse == null)
                 {
-                    if (showLoaded)
+                    if (showLoader)
                     {
                         Dialog.HideLoading();
                     }
@@ -228,9 +228,9 @@ namespace NorvaTec.ViewModels
                     return false;
                 }
 
-                if (!WaitingRoomSubscriptionsResponse.Valid)
+                if (!subscriptionsResponse.Valid)
                 {
-                    if (showLoaded)
+                    if (showLoader)
                     {
                         Dialog.HideLoading();
                     }
@@ -241,22 +241,22 @@ namespace NorvaTec.ViewModels
                 }
 
                 // Only "URG" subscriptions are listed, and other types are dropped.
-                var filteredSubscriptions = WaitingRoomSubscriptionsResponse.Subscriptions.FindAll(x => x.Type == "URG");
+                var filteredSubscriptions = subscriptionsResponse.Subscriptions.FindAll(x => x.Type == "URG");
 
                 Subscriptions.Clear();
-                var hasSuscriptionWithReferenceId = false;
+                var hasSubscriptionWithReferenceId = false;
 
                 foreach (var s in filteredSubscriptions)
                 {
                     Subscriptions.Add(s);
-                    hasSuscriptionWithReferenceId = hasSuscriptionWithReferenceId || s.Reference == SelectedReferenceId;
+                    hasSubscriptionWithReferenceId = hasSubscriptionWithReferenceId || s.Reference == SelectedReferenceId;
                 }
 
                 HasMultipleSubscriptions = Subscriptions.Count > 1;
                 // Falls back to the first subscription only for a user without an unlocked
                 // patient, when the current reference is not in the new list. A signed-in user
                 // keeps the current selection.
-                if(!hasSuscriptionWithReferenceId && Subscriptions.Count >= 1 && !UserIsLoggedInAndAppUnlocked())
+                if(!hasSubscriptionWithReferenceId && Subscriptions.Count >= 1 && !UserIsLoggedInAndAppUnlocked())
                 {
                     SelectedReferenceId = Subscriptions[0].Reference;
                 }
@@ -267,7 +267,7 @@ namespace NorvaTec.ViewModels
                 // "t" is the short time pattern of the current culture.
                 LastUpdateTime = DateTime.Now.ToString("t");
 
-                if (showLoaded)
+                if (showLoader)
                 {
                     Dialog.HideLoading();
                 }
@@ -279,7 +279,7 @@ namespace NorvaTec.ViewModels
 
             finally
             {
-                if (showLoaded)
+                if (showLoader)
                 {
                     Dialog.HideLoading();
                 }

@@ -37,7 +37,7 @@ namespace NorvaTec.ViewModels
         }
 
         // Commands
-        public Command ValidadeAndSubscribe => new Command<EnterCodeEmergenciesWaitingRoomPage>(async (EnterCodeEmergenciesWaitingRoomPage _delegate) =>
+        public Command ValidateAndSubscribe => new Command<EnterCodeEmergenciesWaitingRoomPage>(async (EnterCodeEmergenciesWaitingRoomPage _delegate) =>
         {
             try
             {

@@ -37,7 +37,7 @@ namespace NorvaTec.ViewModels
         }
 
         // Commands
-        public Command ValidadeAndSubscribe => new Command<EnterCodeWaitingRoomPage>(async (EnterCodeWaitingRoomPage _delegate) =>
+        public Command ValidateAndSubscribe => new Command<EnterCodeWaitingRoomPage>(async (EnterCodeWaitingRoomPage _delegate) =>
         {
             try
             {

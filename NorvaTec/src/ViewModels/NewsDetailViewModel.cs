@@ -21,7 +21,7 @@ namespace NorvaTec.ViewModels
             // Loading runs on a background task so the constructor returns at once; Paragraphs
             // stays empty until the content arrives and raises a change notification. The loading
             // dialog is hidden even when the content cannot be fetched.
-            t = Task.Run(async () =>
+            loadTask = Task.Run(async () =>
             {
                 Dialog.ShowLoading("Carregant", null);
                 try
@@ -64,7 +64,7 @@ namespace NorvaTec.ViewModels
             Paragraphs = await newsRSSReaderService.GetNewsContentWithURL(url);
         }
 
-        private Task t;
+        private Task loadTask;
 
         private string _paragraphs = string.Empty;
         public string Paragraphs

@@ -72,16 +72,16 @@ namespace NorvaTec.ViewModels
                 {
                     Dialog.ShowLoading("Carregant");
                 });
-                var ConfirmAppointmentsResponse = await confirmQmaticAppointments();
+                var appointmentsResponse = await getQmaticAppointments();
                 var errMsg = "No s'han pogut confirmar les cites, provi-ho més tard.";
-                if (ConfirmAppointmentsResponse == null)
+                if (appointmentsResponse == null)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errMsg);
                     return;
                 }
 
-                if (!ConfirmAppointmentsResponse.Valid)
+                if (!appointmentsResponse.Valid)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errMsg);
@@ -90,7 +90,7 @@ namespace NorvaTec.ViewModels
 
                 // As on the other appointments screen, an appointment counts as confirmed only
                 // when it has a valid ticket.
-                var data = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket != null && x.Ticket.IsValid);
+                var data = appointmentsResponse.Appointments.FindAll(x => x.Ticket != null && x.Ticket.IsValid);
 
                 ConfirmedAppointments.Clear();
                 foreach (var appointment in data)
@@ -103,7 +103,7 @@ namespace NorvaTec.ViewModels
                 // Each group's visibility flag depends only on whether that group is empty.
                 ShowConfirmedAppointments = data.Count > 0;
 
-                var notConfirmedData = ConfirmAppointmentsResponse.Appointments.FindAll(x => x.Ticket == null || !x.Ticket.IsValid);
+                var notConfirmedData = appointmentsResponse.Appointments.FindAll(x => x.Ticket == null || !x.Ticket.IsValid);
                 NotConfirmedAppointments.Clear();
 
                 foreach (var appointment in notConfirmedData)
@@ -133,10 +133,9 @@ namespace NorvaTec.ViewModels
 
 
         /// <summary>
-        /// Despite its name this only fetches the appointments again; whether that confirms them
-        /// depends on the service.
+        /// Fetches the appointments again; whether that confirms them depends on the service.
         /// </summary>
-        public async Task<AppointmentsResponse> confirmQmaticAppointments()
+        public async Task<AppointmentsResponse> getQmaticAppointments()
         {
             return await appointmentsRestAPIClientService.GetQmaticAppointments(PatientId);
         }

@@ -89,18 +89,18 @@ namespace NorvaTec.ViewModels
             // Cells 0 to 2 are always shown. Cell 3 needs both bit 0 and bit 16, while cell 8
             // needs only bit 0. Example: mask 0x00090011 sets bits 0, 4, 16 and 19, which shows
             // cells 3, 4, 6 and 8 and hides 5 and 7.
-            bool[] col = new bool[9] { true, true, true, (options & 0x01) == 0x01 ? (options >> 16 & 0x1) == 0x1 : false, (options >> 19 & 0x1) == 0x1, (options >> 18 & 0x1) == 0x1, (options & 0x10) == 0x10, (options & 0x02) != 0x00, (options & 0x01) == 0x01 };
+            bool[] cellIsVisible = new bool[9] { true, true, true, (options & 0x01) == 0x01 ? (options >> 16 & 0x1) == 0x1 : false, (options >> 19 & 0x1) == 0x1, (options >> 18 & 0x1) == 0x1, (options & 0x10) == 0x10, (options & 0x02) != 0x00, (options & 0x01) == 0x01 };
             // These keys are written on every load, so a right that was withdrawn is stored as
             // "false" rather than left over from a previous patient.
-            secureStorageService.SetValue("active_patient_can_choose_menu", col[3] ? "true" : "false", false);
-            secureStorageService.SetValue("active_patient_can_enter_waiting_room", col[4] ? "true" : "false", false);
-            secureStorageService.SetValue("active_patient_can_confirm_appointments", col[5] ? "true" : "false", false);
-            secureStorageService.SetValue("active_patient_can_see_waiting_list", col[6] ? "true" : "false", false);
-            secureStorageService.SetValue("active_patient_is_emergencies_patient", col[7] ? "true" : "false", false);
-            secureStorageService.SetValue("active_patient_is_hospitalized", col[8] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_can_choose_menu", cellIsVisible[3] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_can_enter_waiting_room", cellIsVisible[4] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_can_confirm_appointments", cellIsVisible[5] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_can_see_waiting_list", cellIsVisible[6] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_is_emergencies_patient", cellIsVisible[7] ? "true" : "false", false);
+            secureStorageService.SetValue("active_patient_is_hospitalized", cellIsVisible[8] ? "true" : "false", false);
 
 
-            MenuOptionCell[] array = new MenuOptionCell[9];
+            MenuOptionCell[] newCells = new MenuOptionCell[9];
             CalculatedVisibilities.Clear();
             // Visible cells fill a two-column grid from row 1, left then right. i counts the
             // visible cells so far and j is the current row. With cells 0, 1, 2 and 4 visible, the
@@ -108,24 +108,24 @@ namespace NorvaTec.ViewModels
             int j = 1, i = 0;
             for (int index = 0; index < 9; index++)
             {
-                bool isVisible = col[index];
+                bool isVisible = cellIsVisible[index];
                 // Hidden cells are parked at row 1, column 0, so they never shift the positions of
                 // the visible ones.
-                int col2 = isVisible ? i % 2 : 0;
+                int column = isVisible ? i % 2 : 0;
                 int row = isVisible ? j : 1;
 
-                if (isVisible && col2 == 1)
+                if (isVisible && column == 1)
                     j++;
 
                 // Every new cell starts hidden; the actual visibility is published separately
                 // through CalculatedVisibilities.
-                array[index] = new MenuOptionCell { Row = row, Col = col2, IsVisible = false };
+                newCells[index] = new MenuOptionCell { Row = row, Col = column, IsVisible = false };
                 CalculatedVisibilities.Add((index, isVisible));
                 if (isVisible)
                     i++;
             };
 
-            Cells = array;
+            Cells = newCells;
 
             // The side menu is reloaded after Cells and the stored flags are updated, so it reads
             // the new values.
@@ -202,7 +202,7 @@ namespace NorvaTec.ViewModels
                     page = PageFactory.CreateEmergenciesPatientPage();
                     break;
                 case TramitsView.TramitsOptions.PACIENT_INGRESSAT:
-                    page = PageFactory.CreateHospitzalizedPatientPage();
+                    page = PageFactory.CreateHospitalizedPatientPage();
                     break;
             }
             

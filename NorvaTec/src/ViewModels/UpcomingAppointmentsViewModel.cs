@@ -92,8 +92,8 @@ namespace NorvaTec.ViewModels
             GroupedAppointments = new ObservableCollection<BindableGroup<string, AppointmentCalendarItemViewModel>>() { };
             // A placeholder group keyed "a" holding one empty appointment, present until the first
             // load clears it.
-            List<AppointmentCalendarItemViewModel> AppointmentsBindableGroup = new List<AppointmentCalendarItemViewModel> { new AppointmentCalendarItemViewModel(new Appointment()) };
-            GroupedAppointments.Add(new BindableGroup<string, AppointmentCalendarItemViewModel>("a", AppointmentsBindableGroup));
+            List<AppointmentCalendarItemViewModel> placeholderItems = new List<AppointmentCalendarItemViewModel> { new AppointmentCalendarItemViewModel(new Appointment()) };
+            GroupedAppointments.Add(new BindableGroup<string, AppointmentCalendarItemViewModel>("a", placeholderItems));
 
             ShowDetailsCommand = new Command<string>(
                 (string appointmentId) => { ViewDelegate.DelegatePage.ShowAppointmentDetailsModal(appointmentId, true); }
@@ -142,7 +142,7 @@ namespace NorvaTec.ViewModels
                     // GroupedAppointments is replaced with a fresh collection before it is filled,
                     // so bindings are notified once and then see the groups added one by one.
                     await MainThread.InvokeOnMainThreadAsync(() => { Appointments.Clear(); GroupedAppointments = new ObservableCollection<BindableGroup<string, AppointmentCalendarItemViewModel>>() { }; GroupedAppointments.Clear(); });
-                    List<string> AppointmentKeys = new List<string>();
+                    List<string> dateKeys = new List<string>();
                     // Date keys keep the order in which they first appear in the response, so the
                     // groups follow the server's ordering. Example: dates A, B, A give groups A (2
                     // items) and B (1 item).
@@ -153,11 +153,11 @@ namespace NorvaTec.ViewModels
                         });
 
                         var dateKey = appointment.DateString;
-                        if (AppointmentKeys.Any(item => item == dateKey) == false)
-                            AppointmentKeys.Add(dateKey);
+                        if (dateKeys.Any(item => item == dateKey) == false)
+                            dateKeys.Add(dateKey);
                     }
 
-                    foreach (var appointmentKey in AppointmentKeys)
+                    foreach (var appointmentKey in dateKeys)
                     {
                         List<AppointmentCalendarItemViewModel> appointmentItemViewModelList = new List<AppointmentCalendarItemViewModel> { };
                         foreach (var appointment in appointments)

@@ -119,9 +119,9 @@ namespace NorvaTec.ViewModels
             Timelines = new List<WaitingRoomTimeline>();
 
             // Commands
-            LoadPatientsCommand = new Command<bool>(async (showLoaded) =>
+            LoadPatientsCommand = new Command<bool>(async (showLoader) =>
             {
-                await ExecuteLoadPatientsCommand(showLoaded);
+                await ExecuteLoadPatientsCommand(showLoader);
             });
 
             ReloadDataCommand = new Command(async () =>
@@ -147,11 +147,11 @@ namespace NorvaTec.ViewModels
             Dialog.HideLoading();
         }
 
-        private async Task<bool> ExecuteLoadPatientsCommand(bool showLoaded)
+        private async Task<bool> ExecuteLoadPatientsCommand(bool showLoader)
         {
             try
             {
-                if (showLoaded)
+                if (showLoader)
                 {
                     Dialog.ShowLoading("Carregant");
                 }
@@ -165,7 +165,7 @@ namespace NorvaTec.ViewModels
 
                 if (!waitingRoomSubscriptionsResponse.Valid)
                 {
-                    if (showLoaded)
+                    if (showLoader)
                     {
                         Dialog.HideLoading();
                     }
@@ -179,18 +179,18 @@ namespace NorvaTec.ViewModels
                 var filteredSubscriptions = waitingRoomSubscriptionsResponse.Subscriptions.FindAll(x => x.Type == "QUI");
 
                 Subscriptions.Clear();
-                var hasSuscriptionWithReferenceId = false;
+                var hasSubscriptionWithReferenceId = false;
 
                 foreach (var s in filteredSubscriptions)
                 {
                     Subscriptions.Add(s);
-                    hasSuscriptionWithReferenceId = hasSuscriptionWithReferenceId || s.Reference == SelectedReferenceId;
+                    hasSubscriptionWithReferenceId = hasSubscriptionWithReferenceId || s.Reference == SelectedReferenceId;
                 }
 
                 HasMultipleSubscriptions = Subscriptions.Count > 1;
                 // Without an unlocked signed-in patient, an unknown reference falls back to the
                 // first subscription.
-                if (!hasSuscriptionWithReferenceId && Subscriptions.Count >= 1 && !UserIsLoggedInAndAppUnlocked())
+                if (!hasSubscriptionWithReferenceId && Subscriptions.Count >= 1 && !UserIsLoggedInAndAppUnlocked())
                 {
                     SelectedReferenceId = Subscriptions[0].Reference;
                 }
@@ -204,7 +204,7 @@ namespace NorvaTec.ViewModels
             }
             finally
             {
-                if (showLoaded)
+                if (showLoader)
                 {
                     Dialog.HideLoading();
                 }

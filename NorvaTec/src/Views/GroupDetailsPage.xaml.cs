@@ -17,10 +17,10 @@ namespace NorvaTec.Views
         private SideMenuComponent SideMenu;
         private GroupContentsView contentsView;
         private CarouselView carouselView;
-        StackLayout scrollTabButtonGroupContainer;
-        StackLayout pageTabButtonGroupContainer;
+        StackLayout scrollTitleContainer;
+        StackLayout pageTitleContainer;
         StackLayout scrollLayoutContainer;
-        bool tabButtonsFixedOnTop;
+        bool titleFixedOnTop;
         private Label TitleLabel;
         private StackLayout TitleContainer;
         bool modalViewOpened;
@@ -158,9 +158,9 @@ namespace NorvaTec.Views
             TitleContainer.Children.Add(TitleLabel);
 
             
-            /// Tab Buttons
-            tabButtonsFixedOnTop = false;
-            scrollTabButtonGroupContainer = new StackLayout()
+            /// Title containers
+            titleFixedOnTop = false;
+            scrollTitleContainer = new StackLayout()
             {
                 Spacing = 0,
                 HeightRequest = 56,
@@ -168,9 +168,9 @@ namespace NorvaTec.Views
                 MinimumHeightRequest = 56,
                 BackgroundColor = Color.FromArgb("#0071b9")
             };
-            scrollTabButtonGroupContainer.Children.Add(TitleContainer);
+            scrollTitleContainer.Children.Add(TitleContainer);
 
-            pageTabButtonGroupContainer = new StackLayout()
+            pageTitleContainer = new StackLayout()
             {
                 Spacing = 0,
                 HeightRequest = 56,
@@ -193,22 +193,22 @@ namespace NorvaTec.Views
                 VerticalOptions = LayoutOptions.Fill
             };
             scrollLayoutContainer.Children.Add(carouselContainer);
-            scrollLayoutContainer.Children.Add(scrollTabButtonGroupContainer);
+            scrollLayoutContainer.Children.Add(scrollTitleContainer);
             scrollLayoutContainer.Children.Add(contentsView);
             ContentContainer.Content = scrollLayoutContainer;
 
             // Pins the title bar once the scroll offset passes the carousel's bottom edge and
-            // returns it to the scroll content when scrolling back above it; tabButtonsFixedOnTop
+            // returns it to the scroll content when scrolling back above it; titleFixedOnTop
             // keeps each move from repeating on every scroll event.
             ContentContainer.Scrolled += (sender, e) =>
             {
-                if (e.ScrollY >= (carouselView.Bounds.Y + carouselView.Bounds.Height) && !this.tabButtonsFixedOnTop)
+                if (e.ScrollY >= (carouselView.Bounds.Y + carouselView.Bounds.Height) && !this.titleFixedOnTop)
                 {
                     (TitleContainer.Parent as Layout)?.Remove(TitleContainer);
-                    pageTabButtonGroupContainer.Children.Add(TitleContainer);
-                    (pageTabButtonGroupContainer.Parent as Layout)?.Remove(pageTabButtonGroupContainer);
-                    LayoutContainer.Children.Add(pageTabButtonGroupContainer);
-                    tabButtonsFixedOnTop = true;
+                    pageTitleContainer.Children.Add(TitleContainer);
+                    (pageTitleContainer.Parent as Layout)?.Remove(pageTitleContainer);
+                    LayoutContainer.Children.Add(pageTitleContainer);
+                    titleFixedOnTop = true;
                     // The title bar is added to LayoutContainer after the menu, so the menu is
                     // raised again to stay drawn above it.
                     SideMenu.BringToFront();
@@ -216,11 +216,11 @@ namespace NorvaTec.Views
 
                 // The comparison is the exact inverse of the pinning test, so at any offset at
                 // most one of the two branches runs.
-                if (e.ScrollY < (carouselView.Bounds.Y + carouselView.Bounds.Height) && tabButtonsFixedOnTop)
+                if (e.ScrollY < (carouselView.Bounds.Y + carouselView.Bounds.Height) && titleFixedOnTop)
                 {
                     (TitleContainer.Parent as Layout)?.Remove(TitleContainer);
-                    scrollTabButtonGroupContainer.Children.Add(TitleContainer);
-                    tabButtonsFixedOnTop = false;
+                    scrollTitleContainer.Children.Add(TitleContainer);
+                    titleFixedOnTop = false;
                     SideMenu.BringToFront();
                 }
             };

@@ -84,49 +84,49 @@ namespace NorvaTec.Views
         private async Task OpenSelectedSection()
         {
             INavigation navigation = pageData.NavigationPage?.Navigation ?? Application.Current.MainPage.Navigation;
-            string currentPage = navigation.NavigationStack.LastOrDefault()?.GetType().Name;
+            string currentPageName = navigation.NavigationStack.LastOrDefault()?.GetType().Name;
 
             ContentPage page = null;
             switch (pageData.SectionId)
             {
                 case SectionIdentificator.EL_MEU_ESPAI:
-                    if (currentPage != nameof(MySpacePage))
+                    if (currentPageName != nameof(MySpacePage))
                         page = PageFactory.CreateMySpacePage();
                     break;
                 case SectionIdentificator.CITES:
-                    if (currentPage != nameof(AppointmentsPage))
+                    if (currentPageName != nameof(AppointmentsPage))
                         page = PageFactory.CreateAppointmentsPage();
                     break;
                 case SectionIdentificator.PACIENTS:
-                    if (currentPage != nameof(PatientsPage))
+                    if (currentPageName != nameof(PatientsPage))
                         page = PageFactory.CreatePatientsPage();
                     break;
                 case SectionIdentificator.ZENRATO_ESCOLTA:
-                    if (currentPage != nameof(ZenratoEscoltaPage))
+                    if (currentPageName != nameof(ZenratoEscoltaPage))
                         page = PageFactory.CreateZenratoEscoltaPage();
                     break;
                 case SectionIdentificator.TRIA_MENU:
                     await SideMenuComponent.instancia.OpenChooseMenuService();
                     break;
                 case SectionIdentificator.SALA_ESPERA_PRIVADA:
-                    if (currentPage != nameof(WaitingRoom.WaitingRoomPage))
+                    if (currentPageName != nameof(WaitingRoom.WaitingRoomPage))
                         page = PageFactory.CreateWaitingRoomPage(true);
                     break;
                 case SectionIdentificator.CONFIRMAR_CITA:
-                    if (currentPage != nameof(QmaticPage))
+                    if (currentPageName != nameof(QmaticPage))
                         page = PageFactory.CreateQmaticPage();
                     break;
                 case SectionIdentificator.LLISTA_ESPERA:
-                    if (currentPage != nameof(WaitingListPage))
+                    if (currentPageName != nameof(WaitingListPage))
                         page = PageFactory.CreateWaitingListPage();
                     break;
                 case SectionIdentificator.PACIENT_URGENCIES:
-                    if (currentPage != nameof(EmergenciesPatientPage))
+                    if (currentPageName != nameof(EmergenciesPatientPage))
                         page = PageFactory.CreateEmergenciesPatientPage();
                     break;
                 case SectionIdentificator.PACIENT_INGRESSAT:
-                    if (currentPage != nameof(HospitalizedPatientPage))
-                        page = PageFactory.CreateHospitzalizedPatientPage();
+                    if (currentPageName != nameof(HospitalizedPatientPage))
+                        page = PageFactory.CreateHospitalizedPatientPage();
                     break;
             }
 

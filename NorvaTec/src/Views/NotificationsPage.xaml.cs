@@ -62,7 +62,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
         SecureStorageService localStorage = secureStorage;
         // Appointments open only when both a PIN and a main patient are stored; that pair is taken
         // as proof the user has signed in.
-        bool haveToLock = localStorage.HasKey("pin") && localStorage.HasKey("main_patient");
+        bool isSignedIn = localStorage.HasKey("pin") && localStorage.HasKey("main_patient");
 
         // A missing "locked" key counts as unlocked; only the exact string "true" counts as
         // locked.
@@ -91,7 +91,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
 				break;
 
             case NotificationType.NEW_APPOINTMENT:
-				if (haveToLock == true)
+				if (isSignedIn == true)
 				{
 					ShowAppointment(notification.IdAppointment);
 				}
@@ -102,7 +102,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
 				break;
 
             case NotificationType.CHANGE_APPOINTMENT_DATE:
-                if (haveToLock == true)
+                if (isSignedIn == true)
                 {
                     ShowAppointment(notification.IdAppointment);
                 }
@@ -113,7 +113,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
                 break;
 
             case NotificationType.CANCELED_APPOINTMENT:
-                if (haveToLock == true)
+                if (isSignedIn == true)
                 {
                     ShowAppointment(notification.IdAppointment);
                 }
@@ -124,7 +124,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
                 break;
 
             case NotificationType.APPOINTMENT:
-                if (haveToLock == true)
+                if (isSignedIn == true)
                 {
                     ShowAppointment(notification.IdAppointment);
                 }
@@ -137,7 +137,7 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
             // Waiting-room notifications need no sign-in; the lock screen comes first only for a
             // signed-in user whose app is locked.
             case NotificationType.WAITING_ROOM:
-                ShowWaitingRoom(notification.IdAppointment, haveToLock && isLocked);
+                ShowWaitingRoom(notification.IdAppointment, isSignedIn && isLocked);
                 break;
         }
 

@@ -50,10 +50,10 @@ namespace NorvaTec.Classes.UI
             // is cleared.
             if (localStorage.HasKey("active_patient") && localStorage.HasKey("pin"))
             {
-                string? active_patient = localStorage.GetValue("active_patient");
+                string? activePatientJson = localStorage.GetValue("active_patient");
                 // Assumes the stored value is valid patient JSON; a null result would throw on the
                 // next line.
-                ActivePatient = JsonSerializer.Deserialize<Models.Patient>(active_patient, JsonDefaults.CaseInsensitive);
+                ActivePatient = JsonSerializer.Deserialize<Models.Patient>(activePatientJson, JsonDefaults.CaseInsensitive);
 
                 this.FullnameLabel.Text = ActivePatient.Fullname;
                 this.RoleLabel.Text = ActivePatient.RoleText;
@@ -87,7 +87,7 @@ namespace NorvaTec.Classes.UI
             if (ActivePatient == null || ActivePatient.Image == "")
             {
 
-                Image stackImage = new Image
+                Image anonymousImage = new Image
                 {
                     Source = ImageSource.FromFile("icona_perfil_usuari_anonim.png"),
 
@@ -99,14 +99,14 @@ namespace NorvaTec.Classes.UI
                     VerticalOptions = LayoutOptions.Center
                 };
 
-                this.AvatarContainer.Children.Add(stackImage);
+                this.AvatarContainer.Children.Add(anonymousImage);
 
                 return;
             }
 
             // The clip ellipse is centred at (32, 32) with radius 32, a 64-unit circle over the
             // 64 by 64 image, the size of the anonymous icon.
-            Image stackImage2 = new Image
+            Image patientImage = new Image
             {
                 Margin = 0,
                 HeightRequest = 64,
@@ -123,7 +123,7 @@ namespace NorvaTec.Classes.UI
             };
 
 
-            this.AvatarContainer.Children.Add(stackImage2);
+            this.AvatarContainer.Children.Add(patientImage);
         }
 
         void OnSelectSettingsButtonClicked(object sender, EventArgs args)

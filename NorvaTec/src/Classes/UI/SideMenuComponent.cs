@@ -335,7 +335,7 @@ public class SideMenuComponent
                 await AnimateMenu();
                 // The type name of the top page on the stack is used below so the page already
                 // shown is not pushed a second time.
-                var currentPage = CurrentPage.Navigation.NavigationStack.LastOrDefault().GetType().Name;
+                var currentPageName = CurrentPage.Navigation.NavigationStack.LastOrDefault().GetType().Name;
                 switch (section.Id)
                 {
                     case SectionIdentificator.INICI:
@@ -344,55 +344,55 @@ public class SideMenuComponent
                         break;
                         
                     case SectionIdentificator.URGENCIES:
-                        if(!currentPage.Equals(nameof(UrgenciesPage)))
+                        if(!currentPageName.Equals(nameof(UrgenciesPage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateUrgenciesPage());
                         break;
                     
                     case SectionIdentificator.CENTRES:
-                        if(!currentPage.Equals(nameof(CentersPage)))
+                        if(!currentPageName.Equals(nameof(CentersPage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateCentersPage());
                         break;
                     
                     case SectionIdentificator.GRUPS_DE_PACIENTS:
-                        if(!currentPage.Equals(nameof(GroupsPage)))
+                        if(!currentPageName.Equals(nameof(GroupsPage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateGroupsPage());
                         break;
                     
                     case SectionIdentificator.COLLABORA:
-                        if(!currentPage.Equals(nameof(ContributePage)))
+                        if(!currentPageName.Equals(nameof(ContributePage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateContributePage());
                         break;
                     
                     case SectionIdentificator.NOTICIES:
-                        if(!currentPage.Equals(nameof(NewsPage)))
+                        if(!currentPageName.Equals(nameof(NewsPage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateNewsPage());
                         break;
                     
                     case SectionIdentificator.ENQUESTES:
-                        if(!currentPage.Equals(nameof(SurveysPage)))
+                        if(!currentPageName.Equals(nameof(SurveysPage)))
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateSurveysPage());
                         break;
                     
                     case SectionIdentificator.EL_MEU_ESPAI:
-                        if(!currentPage.Equals(nameof(MySpacePage))) {
+                        if(!currentPageName.Equals(nameof(MySpacePage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateMySpacePage());
                         }
                         break;
                     
                     case SectionIdentificator.CITES:
-                        if(!currentPage.Equals(nameof(AppointmentsPage))) {
+                        if(!currentPageName.Equals(nameof(AppointmentsPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateAppointmentsPage());
                         }
                         break;
                     
                     case SectionIdentificator.PACIENTS:
-                        if(!currentPage.Equals(nameof(PatientsPage))) {
+                        if(!currentPageName.Equals(nameof(PatientsPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreatePatientsPage());
                         }
                         break;
                     
                     case SectionIdentificator.ZENRATO_ESCOLTA:
-                        if(!currentPage.Equals(nameof(ZenratoEscoltaPage))) {
+                        if(!currentPageName.Equals(nameof(ZenratoEscoltaPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateZenratoEscoltaPage());
                         }
                         break;
@@ -422,7 +422,7 @@ public class SideMenuComponent
                         break;
                     
                     case SectionIdentificator.SALA_ESPERA_PRIVADA:
-                        if(!currentPage.Equals(nameof(WaitingRoomPage))) {
+                        if(!currentPageName.Equals(nameof(WaitingRoomPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateWaitingRoomPage(true));
                         }
                         break;
@@ -447,10 +447,10 @@ public class SideMenuComponent
                     case SectionIdentificator.CONFIRMAR_CITA:
                         // The else branch runs only when QmaticPage is already on top, so a second
                         // tap moves on to the results page.
-                        if(!currentPage.Equals(nameof(QmaticPage))) {
+                        if(!currentPageName.Equals(nameof(QmaticPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateQmaticPage());
                         }
-                        else if(!currentPage.Equals(nameof(QmaticResultsPage))) {
+                        else if(!currentPageName.Equals(nameof(QmaticResultsPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateQmaticResultsPage());
                         }
                         break;
@@ -458,7 +458,7 @@ public class SideMenuComponent
                     case SectionIdentificator.LA_MEVA_SALUT:
                         // This cast assumes CurrentPage is the MySpacePage that is on top of the
                         // stack.
-                        if(currentPage.Equals(nameof(MySpacePage))) {
+                        if(currentPageName.Equals(nameof(MySpacePage))) {
                             ((MySpacePage)CurrentPage).GoToLaMevaSalut();
                         }
                         else {
@@ -469,32 +469,32 @@ public class SideMenuComponent
                         break;
                     
                     case SectionIdentificator.CONTACTE:
-                        if(!currentPage.Equals(nameof(ContactPage))) {
+                        if(!currentPageName.Equals(nameof(ContactPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateContactPage());
                         }
                         break;
                     
                     case SectionIdentificator.NOTIFICACIONS:
-                        if(!currentPage.Equals(nameof(NotificationsPage))) {
+                        if(!currentPageName.Equals(nameof(NotificationsPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateNotificationsPage());
                         }
                         break;
                     
                     case SectionIdentificator.LLISTA_ESPERA:
-                        if(!currentPage.Equals(nameof(WaitingListPage))) {
+                        if(!currentPageName.Equals(nameof(WaitingListPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateWaitingListPage());
                         }
                         break;
 
                     case SectionIdentificator.PACIENT_URGENCIES:
-                        if(!currentPage.Equals(nameof(EmergenciesPatientPage))) {
+                        if(!currentPageName.Equals(nameof(EmergenciesPatientPage))) {
                             await CurrentPage.Navigation.PushAsync(PageFactory.CreateEmergenciesPatientPage());
                         }
                         break;
 
                     case SectionIdentificator.PACIENT_INGRESSAT:
-                        if(!currentPage.Equals(nameof(HospitalizedPatientPage))) {
-                            await CurrentPage.Navigation.PushAsync(PageFactory.CreateHospitzalizedPatientPage());
+                        if(!currentPageName.Equals(nameof(HospitalizedPatientPage))) {
+                            await CurrentPage.Navigation.PushAsync(PageFactory.CreateHospitalizedPatientPage());
                         }
                         break;
                 }
@@ -590,24 +590,24 @@ public class SideMenuComponent
         {
             Dialog.ShowLoading("Carregant");
 
-            var allPatGetPatientsRequestsResponse = await GetPatients();
+            var patientsResponse = await GetPatients();
 
             var errorMessage = "No s'han pogut carregar els pacients, provi-ho més tard.";
             // A null response returns silently with no alert. Only an explicit Valid = false shows
             // the error message.
-            if(allPatGetPatientsRequestsResponse == null) {
+            if(patientsResponse == null) {
                 Dialog.HideLoading();
                 return;
             }
 
-            if(!allPatGetPatientsRequestsResponse.Valid) {
+            if(!patientsResponse.Valid) {
                 Dialog.HideLoading();
                 Dialog.Alert(errorMessage);
                 return;
             }
 
             List<string> patientButtons = new List<string>();
-            foreach ( var patient in allPatGetPatientsRequestsResponse.Patients)
+            foreach ( var patient in patientsResponse.Patients)
             {
                 patientButtons.Add(patient.Fullname);
             }
@@ -622,7 +622,7 @@ public class SideMenuComponent
             if(indexOfSelectedPatient >= 0) {
                 // The index is valid for Patients because patientButtons was filled from that list
                 // in the same order.
-                Models.Patient SelectedPatient = allPatGetPatientsRequestsResponse.Patients[indexOfSelectedPatient];
+                Models.Patient SelectedPatient = patientsResponse.Patients[indexOfSelectedPatient];
                 var response = await SelectActivePatient(SelectedPatient.Id);
                 if(response != null && response.Valid) {
                     // The permission keys are rewritten from the freshly selected patient's
@@ -699,15 +699,15 @@ public class SideMenuComponent
 
         // The flags below read only this unsigned bitmask. Bits other than 0, 16, 18 and 19 are
         // ignored.
-        var uint_tramitsDisponibles = tramitsDisponibles.Value;
+        var mask = tramitsDisponibles.Value;
 
         // Menu choice needs both bit 0 and bit 16 set. For example, 0x00010001 (65537) gives true,
         // while 0x00000001 alone gives false.
-        var canChooseMenu = ((uint_tramitsDisponibles & ((uint)1 << 0)) == (uint)1 << 0) && ((uint_tramitsDisponibles & ((uint)1 << 16)) == (uint)1 << 16);
+        var canChooseMenu = ((mask & ((uint)1 << 0)) == (uint)1 << 0) && ((mask & ((uint)1 << 16)) == (uint)1 << 16);
         // Bit 19 is 1<<19 = 524288. For example, a value of 524288 gives true here.
-        var canEnterWaitingRoom = (uint_tramitsDisponibles & ((uint)1 << 19)) == (uint)1 << 19;
+        var canEnterWaitingRoom = (mask & ((uint)1 << 19)) == (uint)1 << 19;
         // Bit 18 is 1<<18 = 262144, which is tested on its own.
-        var canConfirmAppointments = (uint_tramitsDisponibles & ((uint)1 << 18)) == (uint)1 << 18;
+        var canConfirmAppointments = (mask & ((uint)1 << 18)) == (uint)1 << 18;
 
         return new AssistanceStatus() { CanChooseMenu = canChooseMenu, CanEnterWaitingRoom = canEnterWaitingRoom, CanConfirmAppointments = canConfirmAppointments};
     }

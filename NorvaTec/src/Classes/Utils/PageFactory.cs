@@ -36,8 +36,8 @@ namespace NorvaTec.Classes.Utils
                                                                   Patient patient,
                                                                   EventHandler onDismiss)
         {
-            var restApiClient = ServiceHelper.Get<HTTPClientService>();
-            return new PatientProfilePage(restApiClient,
+            var httpClientService = ServiceHelper.Get<HTTPClientService>();
+            return new PatientProfilePage(httpClientService,
                                           patientInChargeId,
                                           patient,
                                           onDismiss);
@@ -113,21 +113,21 @@ namespace NorvaTec.Classes.Utils
             return new SurveysPage(notificationsService, surveysRestApiClient);
         }
         /// <summary>
-        /// A null initialAppointmendId, the default, is passed through to the page unchanged.
+        /// A null initialAppointmentId, the default, is passed through to the page unchanged.
         /// </summary>
-        internal static AppointmentsPage CreateAppointmentsPage(string initialAppointmendId = null)
+        internal static AppointmentsPage CreateAppointmentsPage(string initialAppointmentId = null)
         {
             var secureStorage = ServiceHelper.Get<SecureStorageService>();
             var patientsRestApiClient = ServiceHelper.Get<PatientsRestAPIClientService>();
             var notificationsService = ServiceHelper.Get<NotificationsClientService>();
             var appointmentsRestApiClient = ServiceHelper.Get<AppointmentsRestAPIClientService>();
-            return new AppointmentsPage(secureStorage, patientsRestApiClient, notificationsService, appointmentsRestApiClient, initialAppointmendId);
+            return new AppointmentsPage(secureStorage, patientsRestApiClient, notificationsService, appointmentsRestApiClient, initialAppointmentId);
         }
         /// <summary>
-        /// initialAppointmendId is accepted but never passed to PatientsPage, so any value given
+        /// initialAppointmentId is accepted but never passed to PatientsPage, so any value given
         /// here has no effect on the page.
         /// </summary>
-        internal static PatientsPage CreatePatientsPage(string initialAppointmendId = null)
+        internal static PatientsPage CreatePatientsPage(string initialAppointmentId = null)
         {
             var secureStorage = ServiceHelper.Get<SecureStorageService>();
             var patientsRestApiClient = ServiceHelper.Get<PatientsRestAPIClientService>();
@@ -243,7 +243,7 @@ namespace NorvaTec.Classes.Utils
             var emergenciesPatientPersistentDataStore = ServiceHelper.Get<EmergenciesPatientPersistentDataStore>();
             return new EmergenciesPatientPage(secureStorage, patientsRestApiClient, notificationsService, emergenciesPatientPersistentDataStore);
         }
-        internal static HospitalizedPatientPage CreateHospitzalizedPatientPage()
+        internal static HospitalizedPatientPage CreateHospitalizedPatientPage()
         {
             var secureStorage = ServiceHelper.Get<SecureStorageService>();
             var patientsRestApiClient = ServiceHelper.Get<PatientsRestAPIClientService>();
@@ -295,8 +295,8 @@ namespace NorvaTec.Classes.Utils
         }
         internal static ChangePINPage CreateChangePINPage()
         {
-            var srcureStorage = ServiceHelper.Get<SecureStorageService>();
-            return new ChangePINPage(srcureStorage);
+            var secureStorage = ServiceHelper.Get<SecureStorageService>();
+            return new ChangePINPage(secureStorage);
         }
         internal static PatientRequestUnsubscribePage CreatePatientRequestUnsubscribePage(string _patientInChargeId, EventHandler _onDismissPage)
         {
@@ -354,10 +354,10 @@ namespace NorvaTec.Classes.Utils
         /// </summary>
         internal static SetupPINPage CreateSetupPINPage(MySpacePage mySpacePage)
         {
-            var httpClienService = ServiceHelper.Get<HTTPClientService>();
+            var httpClientService = ServiceHelper.Get<HTTPClientService>();
             var secureStorage = ServiceHelper.Get<SecureStorageService>();
             var notificationsService = ServiceHelper.Get<NotificationsClientService>();
-            return new SetupPINPage(httpClienService, secureStorage, notificationsService, mySpacePage);
+            return new SetupPINPage(httpClientService, secureStorage, notificationsService, mySpacePage);
         }
         /// <summary>
         /// Returned as ContentView, so callers see only the base type; the sign-in view is tied to

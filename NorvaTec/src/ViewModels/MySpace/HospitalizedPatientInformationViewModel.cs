@@ -76,26 +76,26 @@ namespace NorvaTec.ViewModels.MySpace
                     Dialog.ShowLoading("Carregant");
                 });
 
-                HospitalizedPatientInfoResponse hospitalizedPatientInfo = await getHospitalizedPatientInfoResponse();
+                HospitalizedPatientInfoResponse hospitalizedPatientInfoResponse = await getHospitalizedPatientInfoResponse();
 
                 // Null and invalid responses get the same message and leave the previously shown
                 // names untouched.
                 string errorMsg = "No s'ha pogut carregar la informació del pacient ingressat, provi-ho més tard.";
-                if (hospitalizedPatientInfo == null)
+                if (hospitalizedPatientInfoResponse == null)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errorMsg);
                     return;
                 }
 
-                if (!hospitalizedPatientInfo.Valid)
+                if (!hospitalizedPatientInfoResponse.Valid)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errorMsg);
                     return;
                 }
 
-                HospitalizedPatientInfo hospitalizedPatientInfoResult = hospitalizedPatientInfo.HospitalizedPatientInfo;
+                HospitalizedPatientInfo hospitalizedPatientInfoResult = hospitalizedPatientInfoResponse.HospitalizedPatientInfo;
 
                 // Only the two names are copied into the existing object, which keeps the bound
                 // instance and any other fields it holds.
@@ -119,7 +119,7 @@ namespace NorvaTec.ViewModels.MySpace
 
         public async Task<HospitalizedPatientInfoResponse> getHospitalizedPatientInfoResponse()
         {
-            return await hospitalizedPatientRestAPIClientService.GetHospitzalizedPatientInfo(PatientId);
+            return await hospitalizedPatientRestAPIClientService.GetHospitalizedPatientInfo(PatientId);
         }
 
     }

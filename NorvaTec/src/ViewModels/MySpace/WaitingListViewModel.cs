@@ -73,10 +73,10 @@ namespace NorvaTec.ViewModels.MySpace
                     Dialog.ShowLoading("Carregant");
                 });
 
-                PendingRequestsResponse pendingRequests = await getPendingRequests();
+                PendingRequestsResponse pendingRequestsResponse = await getPendingRequests();
                 
                 string errorMsg = "No s'han pogut carregar les peticions pendents, provi-ho més tard.";
-                if (pendingRequests == null)
+                if (pendingRequestsResponse == null)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errorMsg);
@@ -85,14 +85,14 @@ namespace NorvaTec.ViewModels.MySpace
 
                 // After a null or invalid response the list stays cleared and both containers stay
                 // hidden, so only the alert is visible.
-                if (!pendingRequests.Valid)
+                if (!pendingRequestsResponse.Valid)
                 {
                     Dialog.HideLoading();
                     Dialog.Alert(errorMsg);
                     return;
                 }
 
-                List<PendingRequest> pendingRequestsResult = pendingRequests.PendingRequests;
+                List<PendingRequest> pendingRequestsResult = pendingRequestsResponse.PendingRequests;
 
                 // Cleared again because CleanData ran before the await and the collection could
                 // have been filled in between.

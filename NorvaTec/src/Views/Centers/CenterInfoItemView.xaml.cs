@@ -17,12 +17,12 @@ namespace NorvaTec.Views.Centers
         {
             // Gives the first layout pass time to run; an unmeasured grid reports nothing.
             await Task.Delay(300);
-            var grid = ItemContainer.Bounds;
-            if (grid.Height > 0)
+            var bounds = ItemContainer.Bounds;
+            if (bounds.Height > 0)
             {
                 // Adds the grid's top and bottom margins (20 + 20), which Bounds leaves out.
-                var header = new OnHeightCalculatedEventArgs { Height = grid.Height + 40 };
-                OnHeightCalculated?.Invoke(this, header);
+                var eventArgs = new OnHeightCalculatedEventArgs { Height = bounds.Height + 40 };
+                OnHeightCalculated?.Invoke(this, eventArgs);
             }
         }
     }

@@ -61,7 +61,7 @@ public partial class EnterCodeEmergenciesWaitingRoomPage : ZenratoContentPage
         if (isValidatingCode) return;
 
         isValidatingCode = true;
-        viewModel.ValidadeAndSubscribe.Execute(this);
+        viewModel.ValidateAndSubscribe.Execute(this);
     }
 
     /// <summary>

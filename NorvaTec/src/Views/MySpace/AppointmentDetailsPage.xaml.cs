@@ -133,11 +133,11 @@ namespace NorvaTec.Views.MySpace
             Acr.UserDialogs.ConfirmConfig.DefaultOkText = "Continuar";
             Acr.UserDialogs.ConfirmConfig.DefaultCancelText = "Cancel·lar";
 
-            var opSuccess = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
+            var confirmed = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
                 "Si continueu endavant amb aquesta operació sortireu de l'aplicació i es descarregarà el document al navegador web. Des de les opcions del navegador web podreu guardar el document al vostre dispositiu.",
                 "Voleu sortir de l'aplicació i descarregar el document?"
             );
-            if (opSuccess == true)
+            if (confirmed == true)
             {
                 // The document is downloaded by the external browser from the API base URL plus
                 // the document value, not inside the app.
@@ -153,11 +153,11 @@ namespace NorvaTec.Views.MySpace
             Acr.UserDialogs.ConfirmConfig.DefaultOkText = "Continuar";
             Acr.UserDialogs.ConfirmConfig.DefaultCancelText = "Cancel·lar";
 
-            var opSuccess = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
+            var confirmed = await Acr.UserDialogs.UserDialogs.Instance.ConfirmAsync(
                 "Si continueu endavant amb aquesta operació sortireu de l'aplicació i es descarregarà el justificant de la cita al navegador web. Des de les opcions del navegador web podreu guardar el document al vostre dispositiu.",
                 "Voleu sortir de l'aplicació i descarregar el justificant?"
             );
-            if (opSuccess == true)
+            if (confirmed == true)
             {
                 await Browser.Default.OpenAsync(
                     new Uri(appointmentsRestAPIClientService.http.APIUrl() + "/appointment/justification/" + args.value?.ToString()),

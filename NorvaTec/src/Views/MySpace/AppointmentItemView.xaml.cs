@@ -30,14 +30,14 @@ namespace NorvaTec.Views.MySpace
         /// </summary>
         static void OnAppointmentChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            if (bindable is AppointmentItemView this_)
+            if (bindable is AppointmentItemView itemView)
             {
                 var appointment = newValue as Appointment;
                 if (appointment != null)
                 {
                     // The nested ticket view takes its own context from Appointment.Ticket; this
                     // context serves any binding that has no explicit source.
-                    this_.BindingContext = appointment;
+                    itemView.BindingContext = appointment;
                 }
             }
         }

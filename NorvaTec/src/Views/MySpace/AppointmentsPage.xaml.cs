@@ -121,14 +121,14 @@ namespace NorvaTec.Views.MySpace
 
                 // Half the main page width per tab, so the two tabs together span the screen; for
                 // example, a width of 390 gives each tab 195.
-                double screenWidth = Application.Current.MainPage.Width / 2;
+                double tabWidth = Application.Current.MainPage.Width / 2;
 
                 TabButtonGroup = new TabButtonGroupComponent("")
                 {
                     HorizontalOptions = LayoutOptions.Fill
                 };
-                TabButtonGroup.AddTab("PROPERES CITES", screenWidth, OnUpcomingAppointmentsTabSelected);
-                TabButtonGroup.AddTab("HISTÒRIC DE CITES", screenWidth, OnArchivedAppointmentsTabSelected);
+                TabButtonGroup.AddTab("PROPERES CITES", tabWidth, OnUpcomingAppointmentsTabSelected);
+                TabButtonGroup.AddTab("HISTÒRIC DE CITES", tabWidth, OnArchivedAppointmentsTabSelected);
             }
         }
         private async Task InitializeUIComponents()

@@ -53,7 +53,7 @@ public partial class ArchivedAppointmentsView : ContentView
     ArchivedAppointmentsViewModel viewModel;
     public AppointmentsPage DelegatePage { get; set; }
 
-    SelectAppointmentLayoutButtonBarComponent selectAppointmentLayoutBarButton;
+    SelectAppointmentLayoutButtonBarComponent selectAppointmentLayoutButtonBar;
 
     Plugin.Maui.Calendar.Controls.Calendar AppointmentsCalendar;
 
@@ -109,7 +109,7 @@ public partial class ArchivedAppointmentsView : ContentView
 
         viewModel.ShowAppointmentsAsList = true;
 
-        selectAppointmentLayoutBarButton = new SelectAppointmentLayoutButtonBarComponent(onSelectedOptionIndex);
+        selectAppointmentLayoutButtonBar = new SelectAppointmentLayoutButtonBarComponent(onSelectedOptionIndex);
 
         AppointmentsCalendar = new Plugin.Maui.Calendar.Controls.Calendar
         {
@@ -119,7 +119,7 @@ public partial class ArchivedAppointmentsView : ContentView
         CalendarAppointmentsItemsList.ItemSelected += AppointmentTapped;
 
         // Index 0 puts the layout bar ahead of the container's existing children.
-        ArchivedAppointmentsContainer.Children.Insert(0, selectAppointmentLayoutBarButton);
+        ArchivedAppointmentsContainer.Children.Insert(0, selectAppointmentLayoutButtonBar);
         AppointmentsCalendarContainer.Children.Add(AppointmentsCalendar);
     }
 
@@ -164,7 +164,7 @@ public partial class ArchivedAppointmentsView : ContentView
     {
         await MainThread.InvokeOnMainThreadAsync(() =>
         {
-            selectAppointmentLayoutBarButton.IsVisible = appointments.Count > 0;
+            selectAppointmentLayoutButtonBar.IsVisible = appointments.Count > 0;
 
             var events = new EventCollection();
             foreach (var day in appointments.GroupBy(appointment => appointment.DateString))

@@ -38,7 +38,7 @@ public partial class UpcomingAppointmentsView : ContentView
     NorvaTec.ViewModels.UpcomingAppointmentsViewModel viewModel;
     public AppointmentsPage DelegatePage { get; set; }
 
-    SelectAppointmentLayoutButtonBarComponent selectAppointmentLayoutBarButton;
+    SelectAppointmentLayoutButtonBarComponent selectAppointmentLayoutButtonBar;
 
     Plugin.Maui.Calendar.Controls.Calendar AppointmentsCalendar;
 
@@ -72,7 +72,7 @@ public partial class UpcomingAppointmentsView : ContentView
 
         // The bar and the calendar exist before the first load, which hides the bar and fills
         // the calendar.
-        selectAppointmentLayoutBarButton = new SelectAppointmentLayoutButtonBarComponent(onSelectedOptionIndex);
+        selectAppointmentLayoutButtonBar = new SelectAppointmentLayoutButtonBarComponent(onSelectedOptionIndex);
         MaybeLoadCalendar();
     }
 
@@ -126,7 +126,7 @@ public partial class UpcomingAppointmentsView : ContentView
         }
         MainThread.BeginInvokeOnMainThread(() =>
         {
-            selectAppointmentLayoutBarButton.IsVisible = appointments.Count > 0;
+            selectAppointmentLayoutButtonBar.IsVisible = appointments.Count > 0;
         });
 
         var groupedAppointments = new Dictionary<string, List<AppointmentDate>>();
@@ -503,7 +503,7 @@ public partial class UpcomingAppointmentsView : ContentView
         AppointmentsCalendar.PropertyChanged += AppointmentsCalendar_PropertyChanged;
         CalendarAppointmentsItemsList.ItemSelected += AppointmentTapped;
 
-        PostMaybeLoadCalendar();
+        AddLayoutBarAndCalendar();
     }
 
     private void AppointmentTapped(object sender, Microsoft.Maui.Controls.SelectedItemChangedEventArgs e)
@@ -520,10 +520,10 @@ public partial class UpcomingAppointmentsView : ContentView
         DelegatePage.ShowAppointmentDetailsModal(appointment.AppointmentId, true);
     }
 
-    private void PostMaybeLoadCalendar()
+    private void AddLayoutBarAndCalendar()
     {
         // Index 0 puts the layout bar ahead of the container's existing children.
-        UpcomingAppointmentsContainer.Children.Insert(0, selectAppointmentLayoutBarButton);
+        UpcomingAppointmentsContainer.Children.Insert(0, selectAppointmentLayoutButtonBar);
         AppointmentsCalendarContainer.Children.Add(AppointmentsCalendar);
     }
 

@@ -60,7 +60,7 @@ public partial class EnterCodeWaitingRoomPage : ZenratoContentPage
         if (isValidatingCode) return;
 
         isValidatingCode = true;
-        viewModel.ValidadeAndSubscribe.Execute(this);
+        viewModel.ValidateAndSubscribe.Execute(this);
     }
 
     /// <summary>

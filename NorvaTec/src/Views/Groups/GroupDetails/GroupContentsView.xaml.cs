@@ -46,8 +46,8 @@ public partial class GroupContentsView : ContentView
         if (e.SelectedItem == null)
             return;
 
-        var SelectedItem = (ContentTypeListViewModel)e.SelectedItem;
-        float size = SelectedItem.SwitchShowContents();
+        var selectedContentType = (ContentTypeListViewModel)e.SelectedItem;
+        float size = selectedContentType.SwitchShowContents();
         // Adds 80 per row still pending, on top of the size SwitchShowContents returns; the
         // returned size may be negative.
         size += this.ContentTypesListCount * 80;
@@ -65,8 +65,8 @@ public partial class GroupContentsView : ContentView
             // move of the first content makes the list lay out again.
             Dispatcher.Dispatch(() =>
             {
-                if (SelectedItem?.RowCell != null)
-                    SelectedItem.RowCell.ForceUpdateSize();
+                if (selectedContentType?.RowCell != null)
+                    selectedContentType.RowCell.ForceUpdateSize();
                 ((GroupContentsViewModel)BindingContext).Contents.Move(0, 0);
             });
         }
