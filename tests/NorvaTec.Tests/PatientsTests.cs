@@ -202,7 +202,7 @@ public class PatientsTests : AppTest
         string page = await this.WaitFor("== Pacient urgències ==");
         Assert.Contains("Què cal saber si sou a urgències", page);
 
-        var images = ((IVisualTreeElement)this.Phone.Page).GetVisualTreeDescendants().OfType<Image>();
+        var images = this.Phone.Page.GetVisualTreeDescendants().OfType<Image>();
         string url = images.Select(i => i.Source).OfType<UriImageSource>().Single().Uri.ToString();
         Assert.Equal(this.Server.Url + "/files/emergenciesPatient/image", url);
         using var http = new HttpClient();

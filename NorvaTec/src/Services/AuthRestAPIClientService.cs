@@ -16,9 +16,7 @@ public class AuthRestAPIClientService
 
     public async Task<AuthResponse> Authenticate(AuthRequest authRequest)
     {
-        var result = await this.http.AuthenticateWithCredentialsToURL("/auth", authRequest);
-
-        return result;
+        return await this.http.AuthenticateWithCredentialsToURL("/auth", authRequest);
     }
 
     public void RemoteLogout()

@@ -58,9 +58,7 @@ public class GroupsPersistentDataStore
         }
 
         // Unlike the emergencies store, a JSON null result is returned as null.
-        var result = JsonSerializer.Deserialize<Dictionary<string,PatientsGroup>>(jsonContent, JsonDefaults.CaseInsensitive); 
-
-        return result;
+        return JsonSerializer.Deserialize<Dictionary<string,PatientsGroup>>(jsonContent, JsonDefaults.CaseInsensitive);
     }
 
     /// <summary>

@@ -62,9 +62,7 @@ public class HospitalPersistentDataStore
 
         // A literal null in the JSON produces a null dictionary, which the getters below do not
         // guard against.
-        var result = JsonSerializer.Deserialize<Dictionary<string,Hospital>>(jsonContent, JsonDefaults.CaseInsensitive); 
-
-        return result;
+        return JsonSerializer.Deserialize<Dictionary<string,Hospital>>(jsonContent, JsonDefaults.CaseInsensitive);
     }
 
     public List<Hospital>? GetHospitals()

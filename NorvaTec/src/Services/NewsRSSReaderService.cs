@@ -36,8 +36,7 @@ namespace NorvaTec.Services
             // HtmlAgilityPack keeps the carriage-return entity as literal text in InnerText, so it
             // is replaced with a newline here. The article body must sit under the element with id
             // "content-core"; otherwise GetElementbyId yields null and this line throws.
-            string retVal = documentNode.InnerText.Trim().Replace("&#13;", "\n");
-            return retVal;
+            return documentNode.InnerText.Trim().Replace("&#13;", "\n");
         }
 
         public async Task<NewsResponse> GetNews()
@@ -55,7 +54,6 @@ namespace NorvaTec.Services
 
         public async Task<News> LoadNewsWithURL(string url)
         {
-            string httpUrl = url;
             // Each lookup downloads and parses the whole feed again, because nothing is cached
             // between calls.
             NewsResponse response = await GetNews();
@@ -63,7 +61,7 @@ namespace NorvaTec.Services
             {
                 foreach (News news in response.News)
                 {
-                    if (news.Id.Replace("http://", "https://") == httpUrl.Replace("http://", "https://"))
+                    if (news.Id.Replace("http://", "https://") == url.Replace("http://", "https://"))
                     {
                         return news;
                     }

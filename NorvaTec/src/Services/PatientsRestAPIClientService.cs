@@ -39,8 +39,7 @@ namespace NorvaTec.Services
 			PatientsResponse response = JsonSerializer.Deserialize<PatientsResponse>(result, JsonDefaults.CaseInsensitive);
 
 			// The first patient flagged IsSelected wins if the backend flags more than one.
-			Patient activePatient = response.Patients.FirstOrDefault(f => f.IsSelected);
-			return activePatient;
+			return response.Patients.FirstOrDefault(f => f.IsSelected);
 		}
 
 		public async Task<PatientsResponse> GetPatients()
@@ -65,8 +64,7 @@ namespace NorvaTec.Services
 			// Only null is treated as failure here, so an empty body reaches the deserializer and
 			// throws.
 			if(result == null) { return null; }
-			DefaultResponse response = JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
-			return response;
+			return JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
 		}
 
 		public async Task<DefaultResponse> SelectActivePatient(SelectPatientRequest requestInfo)
@@ -74,8 +72,7 @@ namespace NorvaTec.Services
 			string content = JsonSerializer.Serialize(requestInfo);
 			string result = await http.PostContentToURL("/patient/" + HttpUtility.UrlEncode(App.deviceId) + "/select", content);
 			if (result == null) { return null; }
-			DefaultResponse response = JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
-			return response;
+			return JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
 		}
 
 		public async Task GetAssistenceStatus()
@@ -97,8 +94,7 @@ namespace NorvaTec.Services
 			string result = await http.GetContentFromURL("/patient/" + HttpUtility.UrlEncode(App.deviceId) + "/choosemenuservice");
 			if(!String.IsNullOrEmpty(result))
 			{
-				ServiceEndpointResponse response = JsonSerializer.Deserialize<ServiceEndpointResponse>(result, JsonDefaults.CaseInsensitive);
-				return response;
+				return JsonSerializer.Deserialize<ServiceEndpointResponse>(result, JsonDefaults.CaseInsensitive);
 			} else
 			{
 				return null;

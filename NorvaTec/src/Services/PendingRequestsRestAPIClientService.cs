@@ -22,8 +22,7 @@ namespace NorvaTec.Services
         public async Task<PendingRequestsResponse> GetPendingRequests(string patientId)
         {
             string result = await http.GetContentFromURL("/pendingRequests/" + HttpUtility.UrlEncode(App.deviceId)); if (result == null) { return null; }
-            PendingRequestsResponse response = JsonSerializer.Deserialize<PendingRequestsResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<PendingRequestsResponse>(result, JsonDefaults.CaseInsensitive);
         }
     }
 }

@@ -24,8 +24,7 @@ namespace NorvaTec.Services
             string content = JsonSerializer.Serialize(request);
             string result = await http.PostContentToURL("/recoverPassword/" + HttpUtility.UrlEncode(App.deviceId) + "/requestChangePassword", content);
             if (result == null) { return null; }
-            DefaultResponse response = JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
         }
 
 		public async Task<DefaultResponse> ValidateRecoverPasswordRequest(ValidateRecoverPasswordRequest request)
@@ -33,8 +32,7 @@ namespace NorvaTec.Services
 			string content = JsonSerializer.Serialize(request);
 			string result = await http.PostContentToURL("/recoverPassword/" + HttpUtility.UrlEncode(App.deviceId) + "/validateChangePasswordRequest", content);
 			if (result == null) { return null; }
-			DefaultResponse response = JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
-			return response;
+			return JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
 		}
 
 		/// <summary>
@@ -45,8 +43,7 @@ namespace NorvaTec.Services
 			string content = JsonSerializer.Serialize(request);
 			string result = await http.PostContentToURL("/recoverPassword/updatePassword", content);
 			if (result == null) { return null; }
-			DefaultResponse response = JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
-			return response;
+			return JsonSerializer.Deserialize<DefaultResponse>(result, JsonDefaults.CaseInsensitive);
 		}
 
 	}

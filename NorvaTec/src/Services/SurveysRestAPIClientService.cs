@@ -22,8 +22,7 @@ namespace NorvaTec.Services
         public async Task<SurveysResponse> GetSurveys()
         { 
             string result = await http.GetContentFromURL("/surveys"); if (result == null) { return null; }
-            SurveysResponse response = JsonSerializer.Deserialize<SurveysResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<SurveysResponse>(result, JsonDefaults.CaseInsensitive);
         }
     }
 }

@@ -19,8 +19,7 @@ namespace NorvaTec.Services
         public async Task<WaitingRoomSubscriptionsResponse> GetSubscriptions()
         {
             string result = await http.GetContentFromURL("/waitingroom/" + HttpUtility.UrlEncode(App.deviceId) + "/subscriptions"); if (result == null) { return null; }
-            WaitingRoomSubscriptionsResponse response = JsonSerializer.Deserialize<WaitingRoomSubscriptionsResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<WaitingRoomSubscriptionsResponse>(result, JsonDefaults.CaseInsensitive);
         }
 
         /// <summary>
@@ -33,8 +32,7 @@ namespace NorvaTec.Services
             string content = JsonSerializer.Serialize(requestInfo);
             string result = await http.PostContentToURL("/waitingroom/" + HttpUtility.UrlEncode(App.deviceId) + "/status", content);
             if (result == null) { return null; }
-            WaitingRoomTimelineResponse response = JsonSerializer.Deserialize<WaitingRoomTimelineResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<WaitingRoomTimelineResponse>(result, JsonDefaults.CaseInsensitive);
         }
 
 
@@ -45,8 +43,7 @@ namespace NorvaTec.Services
         public async Task<WaitingRoomTimelineResponse> GetTimelineActivePatient()
 		{
 			string result = await http.GetContentFromURL("/patient/" + HttpUtility.UrlEncode(App.deviceId) + "/surgerystatus"); if (result == null) { return null; }
-			WaitingRoomTimelineResponse response = JsonSerializer.Deserialize<WaitingRoomTimelineResponse>(result, JsonDefaults.CaseInsensitive);
-			return response;
+			return JsonSerializer.Deserialize<WaitingRoomTimelineResponse>(result, JsonDefaults.CaseInsensitive);
 		}
         /// <summary>
         /// The code is sent in a JSON body, and the result is null when the post yields null.
@@ -58,8 +55,7 @@ namespace NorvaTec.Services
             string content = JsonSerializer.Serialize(requestInfo);
             string result = await http.PostContentToURL("/waitingroom/" + HttpUtility.UrlEncode(App.deviceId) + "/subscribe", content);
             if (result == null) { return null; }
-            WaitingRoomSubscribeResponse response = JsonSerializer.Deserialize<WaitingRoomSubscribeResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<WaitingRoomSubscribeResponse>(result, JsonDefaults.CaseInsensitive);
         }
     }
 }

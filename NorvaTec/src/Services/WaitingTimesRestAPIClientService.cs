@@ -22,8 +22,7 @@ namespace NorvaTec.Services
         public async Task<HospitalWaitingTimesResponse> GetWaitingTimes()
         {
             string result = await http.GetContentFromURL("/waitingTimes"); if (result == null) { return null; }
-            HospitalWaitingTimesResponse response = JsonSerializer.Deserialize<HospitalWaitingTimesResponse>(result, JsonDefaults.CaseInsensitive);
-            return response;
+            return JsonSerializer.Deserialize<HospitalWaitingTimesResponse>(result, JsonDefaults.CaseInsensitive);
         }
     }
 }

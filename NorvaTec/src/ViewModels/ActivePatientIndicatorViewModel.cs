@@ -88,9 +88,7 @@ namespace NorvaTec.ViewModels
 
         public void LoadActivePatient()
         {
-            var storageService = secureStorageService;
-
-            if (storageService.HasKey("active_patient"))
+            if (secureStorageService.HasKey("active_patient"))
             {
                 var activePatientJSON = secureStorageService.GetValue("active_patient");
                 // Throws if the stored JSON is not a Patient.

@@ -214,8 +214,7 @@ namespace NorvaTec.ViewModels
             // only read when there are two or more.
             if (patients.Count > 1)
             {
-                var secureStorage = this.secureStorageService;
-                string? active_patient_json = secureStorage.GetValue("active_patient");
+                string? active_patient_json = this.secureStorageService.GetValue("active_patient");
                 // With no stored active patient, the appointment's patient becomes the active one.
                 Patient? active_patient = active_patient_json == null ? null : JsonSerializer.Deserialize<Patient>(active_patient_json, JsonDefaults.CaseInsensitive);
                 string active_patient_id = active_patient?.Id;
@@ -233,7 +232,7 @@ namespace NorvaTec.ViewModels
                         if (patient.Id == appointment_patient_id)
                         {
                             var patient_json = JsonSerializer.Serialize(patient);
-                            secureStorage.SetValue("active_patient", patient_json);
+                            this.secureStorageService.SetValue("active_patient", patient_json);
 
                             // Dispatched to the UI thread so other screens can react to the new
                             // active patient and the user is told of the switch.

@@ -46,14 +46,12 @@ namespace NorvaTec.ViewModels
         /// </summary>
         public async Task<bool> ValidateAndSavePIN()
         {
-            var storage = secureStorageService;
-
             string errorMessage = "";
             bool isValid = false;
 
             // If no PIN has been stored, only a CurrentPIN equal to whatever GetValue returns can
             // pass.
-            string savedPIN = storage.GetValue("pin");
+            string savedPIN = secureStorageService.GetValue("pin");
 
             if (CurrentPIN != savedPIN)
             {
@@ -86,8 +84,8 @@ namespace NorvaTec.ViewModels
             else
             {
                 // The old key is removed before writing the new value.
-                storage.DeleteKey("pin");
-                storage.SetValue("pin", PIN);
+                secureStorageService.DeleteKey("pin");
+                secureStorageService.SetValue("pin", PIN);
             }
 
             return isValid;

@@ -101,13 +101,12 @@ namespace NorvaTec.ViewModels
         // Functions
         private bool UserIsLoggedInAndAppUnlocked()
         {
-            var storageService = secureStorageService;
             // True only with a PIN, a main patient and no "locked" key or one set to "false". Any
             // other stored lock value counts as locked.
-            return storageService.HasKey("pin", false)
-                   && storageService.HasKey("main_patient", false)
-                   && (!storageService.HasKey("locked", false)
-                       || storageService.GetValue("locked", false) == "false");
+            return secureStorageService.HasKey("pin", false)
+                   && secureStorageService.HasKey("main_patient", false)
+                   && (!secureStorageService.HasKey("locked", false)
+                       || secureStorageService.GetValue("locked", false) == "false");
         }
 
         public EmergenciesWaitingRoomViewModel(SecureStorageService _secureStorageService,

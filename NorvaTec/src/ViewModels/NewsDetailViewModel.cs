@@ -59,9 +59,8 @@ namespace NorvaTec.ViewModels
 
         private async Task LoadNewsWithUrl(string url)
         {
-            var newsRSSReaderService = this.newsRSSReaderService;
-            News = await newsRSSReaderService.LoadNewsWithURL(url);
-            Paragraphs = await newsRSSReaderService.GetNewsContentWithURL(url);
+            News = await this.newsRSSReaderService.LoadNewsWithURL(url);
+            Paragraphs = await this.newsRSSReaderService.GetNewsContentWithURL(url);
         }
 
         private Task loadTask;

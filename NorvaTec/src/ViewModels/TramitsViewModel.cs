@@ -142,8 +142,7 @@ namespace NorvaTec.ViewModels
 
         public async Task<ServiceEndpointResponse> GetChooseMenuServiceEndpoint()
         {
-            ServiceEndpointResponse response = await patientsRestAPIClientService.GetChooseMenuServiceEndpoint();
-            return response;
+            return await patientsRestAPIClientService.GetChooseMenuServiceEndpoint();
         }
 
         public async Task OpenChooseMenuService()

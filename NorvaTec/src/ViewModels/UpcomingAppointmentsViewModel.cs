@@ -194,8 +194,7 @@ namespace NorvaTec.ViewModels
 
         public async Task<AppointmentsResponse> getUpcomingAppointments()
         {
-            AppointmentsResponse response = await appointmentsRestAPIClientService.GetUpcomingAppointments(PatientId);
-            return response;
+            return await appointmentsRestAPIClientService.GetUpcomingAppointments(PatientId);
         }
     }
 }

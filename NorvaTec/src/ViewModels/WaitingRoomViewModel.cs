@@ -88,11 +88,10 @@ namespace NorvaTec.ViewModels
         // Functions
         private bool UserIsLoggedInAndAppUnlocked()
         {
-            var storageService = secureStorageService;
-            return storageService.HasKey("pin", false)
-                   && storageService.HasKey("main_patient", false)
-                   && (!storageService.HasKey("locked", false)
-                       || storageService.GetValue("locked", false) == "false");
+            return secureStorageService.HasKey("pin", false)
+                   && secureStorageService.HasKey("main_patient", false)
+                   && (!secureStorageService.HasKey("locked", false)
+                       || secureStorageService.GetValue("locked", false) == "false");
         }
 
         public WaitingRoomViewModel(SecureStorageService _secureStorageService,

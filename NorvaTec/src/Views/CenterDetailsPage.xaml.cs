@@ -76,9 +76,9 @@ public partial class CenterDetailsPage
 
         // Height is 0.66 of the page width, e.g. 400 wide gives 264; MainPage must already be laid
         // out here or the width is not usable.
-        CarouselView _carouselView = new CarouselView { HeightRequest = Application.Current.MainPage.Width * 0.66f };
-        _carouselView.ItemsSource = enabledImagePaths;
-        _carouselView.ItemTemplate = new DataTemplate(() =>
+        carouselView = new CarouselView { HeightRequest = Application.Current.MainPage.Width * 0.66f };
+        carouselView.ItemsSource = enabledImagePaths;
+        carouselView.ItemTemplate = new DataTemplate(() =>
         {
             Image image = new Image
             {
@@ -90,7 +90,6 @@ public partial class CenterDetailsPage
             return image;
         });
 
-        carouselView = _carouselView;
         View carouselContainer = carouselView;
 
         // With zero or one image no indicator is attached; with two or more the indicator is

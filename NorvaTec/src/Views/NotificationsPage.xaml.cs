@@ -59,14 +59,13 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
 			return;
 		}
 
-        SecureStorageService localStorage = secureStorage;
         // Appointments open only when both a PIN and a main patient are stored; that pair is taken
         // as proof the user has signed in.
-        bool isSignedIn = localStorage.HasKey("pin") && localStorage.HasKey("main_patient");
+        bool isSignedIn = secureStorage.HasKey("pin") && secureStorage.HasKey("main_patient");
 
         // A missing "locked" key counts as unlocked; only the exact string "true" counts as
         // locked.
-        bool isLocked = localStorage.HasKey("locked") ? localStorage.GetValue("locked") == "true" : false;
+        bool isLocked = secureStorage.HasKey("locked") ? secureStorage.GetValue("locked") == "true" : false;
 
         NotificationExtended notification = (NotificationExtended)args.SelectedItem;
 
@@ -151,10 +150,9 @@ public partial class NotificationsPage : Shared.ZenratoContentPage
     {
         //CHECK LOCK SCREEN
         bool locked = false;
-        SecureStorageService localStorage = secureStorage;
-        if (localStorage.HasKey("locked"))
+        if (secureStorage.HasKey("locked"))
         {
-            locked = localStorage.GetValue("locked") == "true";
+            locked = secureStorage.GetValue("locked") == "true";
         }
 
         // When locked, the lock screen is asked for over MessagingCenter and the appointment opens

@@ -45,12 +45,11 @@ namespace NorvaTec.Classes.UI
         /// </summary>
         public void LoadActivePatient()
         {
-            var localStorage = this.secureStorageService;
             // A patient is shown only when a PIN is stored too; with either key missing the header
             // is cleared.
-            if (localStorage.HasKey("active_patient") && localStorage.HasKey("pin"))
+            if (this.secureStorageService.HasKey("active_patient") && this.secureStorageService.HasKey("pin"))
             {
-                string? activePatientJson = localStorage.GetValue("active_patient");
+                string? activePatientJson = this.secureStorageService.GetValue("active_patient");
                 // Assumes the stored value is valid patient JSON; a null result would throw on the
                 // next line.
                 ActivePatient = JsonSerializer.Deserialize<Models.Patient>(activePatientJson, JsonDefaults.CaseInsensitive);

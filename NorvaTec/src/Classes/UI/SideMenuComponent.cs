@@ -671,16 +671,12 @@ public class SideMenuComponent
     public async Task<DefaultResponse?> SelectActivePatient(string patientId) {
 
         var request = new SelectPatientRequest() { Id = patientId };
-        var data = await patientsRestAPIClientService.SelectActivePatient(request);
-
-        return data;
+        return await patientsRestAPIClientService.SelectActivePatient(request);
     }
     public async Task<PatientsResponse?> GetPatients()
     {
         if(secureStorageService.HasKey("main_patient")) {
-            var data = await patientsRestAPIClientService.GetPatients();
-
-            return data;
+            return await patientsRestAPIClientService.GetPatients();
         }
 
         // Without a main patient no request is sent. The caller sees Valid = false and shows the

@@ -111,12 +111,11 @@ namespace NorvaTec.Views.MySpace
             SideMenu.CurrentPage = this;
 
             // Load the current active patient
-            SecureStorageService secureStorage = secureStorageService;
             // Without a stored active patient, PatientId and TabButtonGroup stay null, and the
             // views below are still created with a null patient id.
-            if (secureStorage.HasKey("active_patient", false))
+            if (secureStorageService.HasKey("active_patient", false))
             {
-                string jsonActivePatient = secureStorage.GetValue("active_patient", false);
+                string jsonActivePatient = secureStorageService.GetValue("active_patient", false);
                 PatientId = JsonSerializer.Deserialize<Patient>(jsonActivePatient, JsonDefaults.CaseInsensitive).Id;
 
                 // Half the main page width per tab, so the two tabs together span the screen; for
@@ -262,15 +261,14 @@ namespace NorvaTec.Views.MySpace
         }
         private async Task UpdateLocalActivePatientIfNeeded()
         {
-            SecureStorageService secureStorage = secureStorageService;
             // The server refresh runs only when a pin, a main patient and an active patient are
             // all stored.
-            if (secureStorage.HasKey("pin", false) && secureStorage.HasKey("main_patient", false) && secureStorage.HasKey("active_patient", false))
+            if (secureStorageService.HasKey("pin", false) && secureStorageService.HasKey("main_patient", false) && secureStorageService.HasKey("active_patient", false))
             {
                 Patient activePatient = await patientsRestAPIClientService.GetActivePatient();
                 if (activePatient != null)
                 {
-                    secureStorage.SetValue("active_patient", JsonSerializer.Serialize(activePatient), false);
+                    secureStorageService.SetValue("active_patient", JsonSerializer.Serialize(activePatient), false);
                     // Other subscribers are told to reload only when the server returned a
                     // patient; a null result leaves the stored value unchanged.
                     MessagingCenter.Instance.Send(this, "ActivePatientHasChanged");

@@ -145,8 +145,6 @@ public partial class QmaticResultsPage : ZenratoContentPage
 		SelectPatientRequest request = new SelectPatientRequest();
 		request.Id = patientId;
 
-		var response = await this.patientsRestAPIClient.SelectActivePatient(request);
-		
-		return response;
+		return await this.patientsRestAPIClient.SelectActivePatient(request);
 	}
 }

@@ -218,7 +218,7 @@ public partial class UpcomingAppointmentsView : ContentView
     {
         SelectAppointmentLayoutButtonEventArgs event_args = args as SelectAppointmentLayoutButtonEventArgs;
 
-        switch ((int)event_args.buttonIndex)
+        switch (event_args.buttonIndex)
         {
             //calendar
             case 0:
@@ -355,8 +355,7 @@ public partial class UpcomingAppointmentsView : ContentView
 
         UpcomingAppointmentsContainer = new StackLayout();
 
-        var appointmentTemplate = CreateAppointmentItemTemplate();
-        AppointmentsItemsList.ItemTemplate = appointmentTemplate;
+        AppointmentsItemsList.ItemTemplate = CreateAppointmentItemTemplate();
         ContentContainer.Children.Add(AppointmentsItemsList);
 
         // Appointments as a calendar
@@ -428,13 +427,11 @@ public partial class UpcomingAppointmentsView : ContentView
         SetProportionalBounds(CalendarAppointmentsItemsList);
 
         var groupHeaderTemplate = new DataTemplate();
-        var groupHeaderTemplateLoader = new GroupHeaderTemplate();
-        groupHeaderTemplate.LoadTemplate = groupHeaderTemplateLoader.LoadDataTemplate;
+        groupHeaderTemplate.LoadTemplate = new GroupHeaderTemplate().LoadDataTemplate;
         CalendarAppointmentsItemsList.GroupHeaderTemplate = groupHeaderTemplate;
 
         var calendarItemTemplate = new DataTemplate();
-        var calendarItemTemplateLoader = new CalendarAppointmentTemplate();
-        calendarItemTemplate.LoadTemplate = calendarItemTemplateLoader.LoadDataTemplate;
+        calendarItemTemplate.LoadTemplate = new CalendarAppointmentTemplate().LoadDataTemplate;
         CalendarAppointmentsItemsList.ItemTemplate = calendarItemTemplate;
 
         calendarListContainer.Children.Add(CalendarAppointmentsItemsList);

@@ -57,9 +57,8 @@ public partial class WaitingRoomPage : ZenratoContentPage
         SideMenu = SideMenuComponent.instancia;
         SideMenu.CurrentPage = this;
 
-        var storageService = this.secureStorageService;
         //users loggined and valid app startup when -> userpin exists, main patient exists and app is not locked
-        UserIsLoggedInAndAppUnlocked = storageService.HasKey("pin", false) && storageService.HasKey("main_patient", false) && storageService.HasKey("locked", false) && storageService.GetValue("locked", false) == "false";
+        UserIsLoggedInAndAppUnlocked = this.secureStorageService.HasKey("pin", false) && this.secureStorageService.HasKey("main_patient", false) && this.secureStorageService.HasKey("locked", false) && this.secureStorageService.GetValue("locked", false) == "false";
         if (UserIsLoggedInAndAppUnlocked && ContentIsRestricted())
         {
             activePatientIndicatorView = new ActivePatientIndicatorView(secureStorageService, patientsRestAPIClientService)
