@@ -26,9 +26,9 @@ public class Phone
     public async Task LaunchAsync(string apiUrl, string newsFeedUrl, string dataDirectory, Android.Content.Intent launchIntent = null)
     {
         MauiAndroidPlatform.InitEssentials(dataDirectory);
-        Preferences.Default.Set("api_url", apiUrl);
+        Preferences.Default.Set(NorvaTec.Services.HTTPClientService.APIUrlKey, apiUrl);
         if (newsFeedUrl != null)
-            Preferences.Default.Set("news_feed_url", newsFeedUrl);
+            Preferences.Default.Set(NorvaTec.Services.NewsRSSReaderService.NewsFeedUrlKey, newsFeedUrl);
 
         AndroidScreen.AnswerAlert = (title, message, accept, cancel) =>
         {

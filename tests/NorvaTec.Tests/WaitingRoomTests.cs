@@ -183,7 +183,7 @@ public class WaitingRoomTests : AppTest
     [Fact]
     public async Task WithNoServerTheCodePageOpensAndACodeIsSentOnceAndRefused()
     {
-        Preferences.Default.Set("api_url", "http://127.0.0.1:1");
+        Preferences.Default.Set(NorvaTec.Services.HTTPClientService.APIUrlKey, "http://127.0.0.1:1");
         await this.Open("Sala d’espera d'urgències");
         string page = await this.WaitFor("<Codi: >");
         Assert.DoesNotContain("[loading]", page);

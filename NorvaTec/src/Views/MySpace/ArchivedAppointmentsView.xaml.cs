@@ -16,7 +16,7 @@ namespace NorvaTec.Views.MySpace;
 public partial class ArchivedAppointmentsView : ContentView
 {
     /// <summary>
-    /// Shared by the placeholder text, legend labels and the calendar shadow line.
+    /// Shared by the placeholder text, legend labels, group headers and the calendar shadow line.
     /// </summary>
     private static readonly Color PrimaryBlue = Color.FromRgb(0, 113, 185);
     private static readonly Color LightBlue = Color.FromRgb(229, 243, 253);
@@ -71,7 +71,7 @@ public partial class ArchivedAppointmentsView : ContentView
     {
         var label = new Label
         {
-            TextColor = Color.FromArgb("#0071B9"),
+            TextColor = PrimaryBlue,
             FontAttributes = FontAttributes.None,
             Margin = new Thickness(24, 22, 0, 8)
         };
@@ -83,7 +83,7 @@ public partial class ArchivedAppointmentsView : ContentView
         {
             VerticalOptions = LayoutOptions.FillAndExpand,
             Padding = new Thickness(5),
-            BackgroundColor = Color.FromArgb("#E5F3FD")
+            BackgroundColor = LightBlue
         };
         layout.Children.Add(label);
 
