@@ -159,7 +159,6 @@ public static class MauiProgram
         builder.Services.AddTransient<Views.EmergenciesWaitingRoom.InfoEmergenciesWaitingRoomPage>();
         builder.Services.AddTransient<Views.Legal.LegalPage>();
         builder.Services.AddTransient<LockScreenPage>();
-        builder.Services.AddTransient<Views.MySpace.ZenratoEscoltaPage>();
         builder.Services.AddTransient<Views.MySpace.ClaimFormPage>();
         builder.Services.AddTransient<Views.MySpace.InfoLaMevaSalutPage>();
         builder.Services.AddTransient<Views.MySpace.InfoEspaiZenratoPage>();

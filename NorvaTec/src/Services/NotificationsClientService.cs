@@ -458,7 +458,7 @@ namespace NorvaTec.Services
 
             // This returns true only when the response exists, Valid is true and IsSubscribed is
             // true.
-            return (response is not { Valid: true, IsSubscribed: true }) is false;
+            return response is { Valid: true, IsSubscribed: true };
         }
 
         public async Task<DefaultResponse?> SubscribeToTopic(string topic)

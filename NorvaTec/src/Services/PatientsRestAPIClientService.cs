@@ -33,7 +33,7 @@ namespace NorvaTec.Services
 		/// Returns null on an empty response or when no patient is flagged selected; unlike
 		/// GetPatients, it does not update the stored active patient.
 		/// </summary>
-		public async Task <Patient> GetActivePatient()
+		public async Task<Patient> GetActivePatient()
 		{
 			string result = await http.GetContentFromURL("/patient/" + HttpUtility.UrlEncode(App.deviceId) + "/patients"); if (String.IsNullOrEmpty(result)) { return null; }
 			PatientsResponse response = JsonSerializer.Deserialize<PatientsResponse>(result, JsonDefaults.CaseInsensitive);

@@ -115,7 +115,7 @@ namespace NorvaTec.ViewModels
                 if (!patientsResponse.Valid)
                 {
                     Dialog.HideLoading();
-                    Dialog.Alert(loadPatientsErrorMsg); ;
+                    Dialog.Alert(loadPatientsErrorMsg);
 
                     return;
                 }

@@ -67,7 +67,7 @@ namespace NorvaTec.ViewModels
 
             // The load is started without awaiting, so the constructor returns before data
             // arrives; AppointmentLoaded stays false until the request succeeds.
-            LoadData().GetAwaiter();
+            _ = LoadData();
         }
 
 
@@ -149,7 +149,7 @@ namespace NorvaTec.ViewModels
                 {
                     // The actions bar is offered only while the appointment is PENDING or
                     // CONFIRMED; other states cannot be confirmed or changed from here.
-                    this.PageDelegate.ShowActionsBarButton((this.appointment.Status == AppointmentStatus.PENDING || this.appointment.Status == AppointmentStatus.CONFIRMED));
+                    this.PageDelegate.ShowActionsBarButton(this.appointment.Status == AppointmentStatus.PENDING || this.appointment.Status == AppointmentStatus.CONFIRMED);
                 });
 
                 Dialog.HideLoading();

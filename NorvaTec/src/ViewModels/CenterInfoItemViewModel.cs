@@ -136,14 +136,12 @@ namespace NorvaTec.ViewModels
             // segments still show as visible lines.
             if (TextIsVisible)
             {
-                var i = 0;
                 string[] texts = Text.Split('#');
 
-                // i and j advance together, so i always equals j; only the first five indices
-                // match a case.
-                for (int j = 0; j < texts.Length; ++i, ++j)
+                // Only the first five indices match a case.
+                for (int j = 0; j < texts.Length; ++j)
                 {
-                    switch (i)
+                    switch (j)
                     {
                         case 0:
                             Text1 = texts[j];
@@ -222,11 +220,11 @@ namespace NorvaTec.ViewModels
         {
             switch (Item.Type)
             {
-                case ("location"):
+                case "location":
                     return "location_icon";
-                case ("phone"):
+                case "phone":
                     return "phone_icon";
-                case ("bus"):
+                case "bus":
                     return "bus_icon";
                 default:
                     return "";

@@ -33,7 +33,7 @@ namespace NorvaTec.ViewModels
             // On Android, PDF links open through an embedded online viewer, with the link passed
             // untrimmed and escaped as its url parameter. Other links are trimmed. Throws if Link
             // is null.
-            if (Link.ToLower().EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && DeviceInfo.Platform == DevicePlatform.Android)
+            if (Link.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase) && DeviceInfo.Platform == DevicePlatform.Android)
             {
                 return $"https://drive.google.com/viewerng/viewer?embedded=true&url={Uri.EscapeDataString(Link)}";
             }

@@ -444,11 +444,11 @@ namespace NorvaTec.ViewModels
         /// The step properties expose at most the first three timeline entries, and each is null
         /// when its entry is absent.
         /// </summary>
-        public bool StepOneExists => Timelines != null && Timelines.Count > 0 ? true : false;
+        public bool StepOneExists => Timelines != null && Timelines.Count > 0;
 
-        public bool StepTwoExists => Timelines != null && Timelines.Count > 1 ? true : false;
+        public bool StepTwoExists => Timelines != null && Timelines.Count > 1;
 
-        public bool StepThreeExists => Timelines != null && Timelines.Count > 2 ? true : false;
+        public bool StepThreeExists => Timelines != null && Timelines.Count > 2;
 
         /// <summary>
         /// A step is dimmed to 0.5 once a later step exists, so only the latest step is at full

@@ -123,7 +123,7 @@ namespace NorvaTec.ViewModels
                 CalculatedVisibilities.Add((index, isVisible));
                 if (isVisible)
                     i++;
-            };
+            }
 
             Cells = newCells;
 

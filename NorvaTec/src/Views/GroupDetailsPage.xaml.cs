@@ -54,7 +54,7 @@ namespace NorvaTec.Views
                 // On iOS, plain http links are offered in the device browser after confirmation
                 // instead of the in-app web view; the comparison ignores case, so https and other
                 // schemes take the web view path.
-                if (((ViewModels.ContentExtended)content).ParsedLink().ToLower().StartsWith("http://", StringComparison.OrdinalIgnoreCase) && DeviceInfo.Platform == DevicePlatform.iOS)
+                if (((ViewModels.ContentExtended)content).ParsedLink().StartsWith("http://", StringComparison.OrdinalIgnoreCase) && DeviceInfo.Platform == DevicePlatform.iOS)
                 {
                     // These defaults are set on the shared ConfirmConfig, so they also apply to
                     // other confirm dialogs that use the defaults afterwards.

@@ -119,7 +119,7 @@ namespace NorvaTec.Classes.UI
 
         public int ButtonWidth
         {
-            get { return _buttonWidth; ; }
+            get { return _buttonWidth; }
             set { _buttonWidth = value; }
         }
 

@@ -73,11 +73,9 @@ namespace NorvaTec.Classes.UI
 
         void HighlightSelectedTab()
         {
-            int idx = 0;
             foreach (SelectAppointmentLayoutButtonComponent btn in this.buttons)
             {
                 btn.Highlight(btn.index == this.selectedIndex);
-                idx++;
             }
         }
 

@@ -75,11 +75,9 @@ namespace NorvaTec.Classes.UI
 
         void HighlightSelectedTab()
         {
-            int idx = 0;
             foreach (SelectLayoutButtonComponent btn in this.buttons)
             {
                 btn.Highlight(btn.index == this.selectedIndex);
-                idx++;
             }
         }
 

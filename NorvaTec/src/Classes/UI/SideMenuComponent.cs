@@ -557,7 +557,7 @@ public class SideMenuComponent
             // 300 ms.
             ScrollView.TranslationX = Microsoft.Maui.Controls.Application.Current.MainPage.Width;
 
-            await ScrollView.TranslateTo(Microsoft.Maui.Controls.Application.Current.MainPage.Width * 0, 0, 300, Easing.CubicOut);
+            await ScrollView.TranslateTo(0, 0, 300, Easing.CubicOut);
 
             // The outside button is stretched over the whole layout and faded to half opacity
             // behind the panel.

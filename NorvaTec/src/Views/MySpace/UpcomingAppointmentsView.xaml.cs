@@ -565,7 +565,7 @@ public partial class UpcomingAppointmentsView : ContentView
         }
     }
 
-    private sealed partial class CalendarAppointmentTemplate
+    private sealed class CalendarAppointmentTemplate
     {
         /// <summary>
         /// Creates a fresh card on every call, so no two cells share one view.
